@@ -1,0 +1,52 @@
+using System.Collections.Generic;
+using System.IO;
+
+namespace BetterFishing;
+
+public class DictionaryFileHandler(string filePath)
+{
+    private readonly string _filePath = filePath;
+
+    public void SaveDictionary<TKey, TValue>(Dictionary<TKey, TValue> dictionary)
+    {
+        using StreamWriter writer = new StreamWriter(_filePath);
+        // Keys and values are written with ToString, and the file is overwritten, not appended.
+        foreach (KeyValuePair<TKey, TValue> kvp in dictionary)
+        {
+            writer.WriteLine($"{kvp.Key}={kvp.Value}");
+        }
+    }
+
+    public Dictionary<TKey, TValue> LoadDictionary<TKey, TValue>()
+    {
+        Dictionary<TKey, TValue> dictionary = new Dictionary<TKey, TValue>();
+        if (!File.Exists(_filePath))
+        {
+            return dictionary;
+        }
+
+        foreach (string line in File.ReadLines(_filePath))
+        {
+            if (string.IsNullOrWhiteSpace(line))
+            {
+                continue;
+            }
+                
+            // Split at the first '=' only, so a value that itself contains '=' stays whole; lines
+            // without '=' are skipped.
+            string[] parts = line.Split(new[] { '=' }, 2);
+            if (parts.Length == 2)
+            {
+                // ChangeType uses the current culture, so "1.5" may fail to parse as float where
+                // the decimal separator is a comma; a failed conversion throws.
+                TKey key = (TKey)System.Convert.ChangeType(parts[0], typeof(TKey));
+                TValue value = (TValue)System.Convert.ChangeType(parts[1], typeof(TValue));
+                // Indexer assignment means a repeated key keeps its last value instead of
+                // throwing.
+                dictionary[key] = value;
+            }
+        }
+
+        return dictionary;
+    }
+}

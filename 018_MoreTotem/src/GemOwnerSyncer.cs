@@ -1,0 +1,145 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using ItemStatsSystem;
+using ItemStatsSystem.Items;
+using UnityEngine;
+
+namespace MoreTotem;
+
+internal sealed class GemOwnerSyncer : MonoBehaviour
+{
+	private SlotCollection _col;
+
+	private bool _wired;
+
+	public static void Attach(SlotCollection col)
+	{
+		if (col == null)
+		{
+			return;
+		}
+		GameObject gameObject = ((Component)col).gameObject;
+		GemOwnerSyncer gemOwnerSyncer = gameObject.GetComponent<GemOwnerSyncer>();
+		if ((Object)(object)gemOwnerSyncer == (Object)null)
+		{
+			gemOwnerSyncer = gameObject.AddComponent<GemOwnerSyncer>();
+		}
+		gemOwnerSyncer.Bind(col);
+	}
+
+	private void Bind(SlotCollection col)
+	{
+		// Rebinding the same collection only resyncs; a different collection is wired fresh, but
+		// handlers on the previous one are not removed here.
+		if ((Object)(object)_col == (Object)(object)col && _wired)
+		{
+			TrySync();
+			return;
+		}
+		_col = col;
+		Wire();
+		TrySync();
+	}
+
+	private void Wire()
+	{
+		if ((Object)(object)_col == (Object)null || _col.list == null)
+		{
+			return;
+		}
+		try
+		{
+			List<Slot> list = _col.list;
+			foreach (Slot item in list)
+			{
+				if (item == null)
+				{
+					continue;
+				}
+				try
+				{
+					// Removing first keeps a handler from stacking when Wire runs again on the
+					// same slots, so one change triggers one sync.
+					item.onSlotContentChanged -= OnSlotChanged;
+				}
+				catch
+				{
+				}
+				item.onSlotContentChanged += OnSlotChanged;
+			}
+			_wired = true;
+		}
+		catch
+		{
+		}
+	}
+
+	private void OnDestroy()
+	{
+		if (!((Object)(object)_col == (Object)null) && _col.list != null)
+		{
+			List<Slot> list = _col.list;
+			foreach (Slot item in list)
+			{
+				try
+				{
+					item.onSlotContentChanged -= OnSlotChanged;
+				}
+				catch
+				{
+				}
+			}
+			_wired = false;
+		}
+	}
+
+	private void OnSlotChanged(Slot slot)
+	{
+		TrySync();
+	}
+
+	private void TrySync()
+	{
+		try
+		{
+			if ((Object)(object)_col == (Object)null || _col.list == null)
+			{
+				return;
+			}
+			int num = 0;
+			try
+			{
+				num = _col.list.Count(new Func<Slot, bool>(ModBehaviour.IsGemSlotProxy));
+			}
+			catch
+			{
+			}
+			int num2 = 0;
+			try
+			{
+				// A slot counts as totem if "totem" appears anywhere in its key or display name,
+				// ignoring case.
+				num2 = _col.list.Count((Slot s) => s != null && ((s.Key?.IndexOf("totem", StringComparison.OrdinalIgnoreCase) >= 0) || (s.DisplayName?.IndexOf("totem", StringComparison.OrdinalIgnoreCase) >= 0)));
+			}
+			catch
+			{
+			}
+			ModBehaviour.TrySetOwnerGemCountOnOwner(_col, num);
+			try
+			{
+				// Looked up by name at run time, so if no static non-public method with that name
+				// exists the totem count is silently not passed on, while the gem count still is.
+				typeof(ModBehaviour).GetMethod("TrySetWeaponTotemCountOnOwner", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic)?.Invoke(null, new object[] { _col, num2 });
+			}
+			catch
+			{
+			}
+			// Counts that failed are logged as zero.
+			Debug.Log((object)$"[MoreTotem] OwnerSyncer synced owner gem={num} totem={num2} on {ModBehaviour.GetTransformPathProxy(((Component)_col).transform)}");
+		}
+		catch
+		{
+		}
+	}
+}
