@@ -330,6 +330,12 @@ namespace ItemStatsSystem.Items
 		public IEnumerator<Slot> GetEnumerator() => list.GetEnumerator();
 
 		IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+
+		protected override void OnCloned()
+		{
+			list = list.Select(s => new Slot(s.Key) { DisplayName = s.DisplayName, SlotIcon = s.SlotIcon, requireTags = new List<Tag>(s.requireTags), excludeTags = new List<Tag>(s.excludeTags) }).ToList();
+			list.ForEach(s => s.Initialize(this));
+		}
 	}
 }
 
