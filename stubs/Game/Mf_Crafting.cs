@@ -1,22 +1,10 @@
-// Stand-in for the game's crafting data (Duckov.Economy): costs, crafting formulas and the formula collection with its cached read-only list.
+// Stand-in for the game's crafting data (Duckov.Economy): crafting formulas and the formula collection with its cached read-only list.
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using UnityEngine;
 
 namespace Duckov.Economy
 {
-	public partial struct Cost
-	{
-		public long money;
-		public ItemEntry[] items;
-
-		public partial struct ItemEntry
-		{
-			public int id;
-			public long amount;
-		}
-	}
-
 	public partial class CraftingFormula
 	{
 		public string id;
