@@ -4,6 +4,7 @@ using System.Linq;
 using ItemStatsSystem;
 using ItemStatsSystem.Items;
 using UnityEngine;
+using Object = UnityEngine.Object;
 
 namespace MoreTotem;
 
