@@ -459,7 +459,7 @@ namespace Zafkiel.Features
             if (panelVisible)
             {
                 // 更新标题文本
-                _titleText!.text = GetLocalizedString("MainSettings.Title");
+                _titleText!.text = GetLocalizedString("modsettings.title");
                 
                 // 屏蔽鼠标左右键的操作
                 BlockCharacterInput();

@@ -214,9 +214,9 @@ namespace Zafkiel.Features
 
             // 设置初始面板大小
             float panelWidth = _maxCharsPerLine * _charWidth + (PANEL_PADDING_H * 2);
-            // The height starts at MIN_PANEL_WIDTH and is replaced the first time AdjustPanelSize
+            // The height starts at MIN_PANEL_HEIGHT and is replaced the first time AdjustPanelSize
             // or SetEmptyQuestText runs.
-            _questPanel.sizeDelta = new Vector2(panelWidth, MIN_PANEL_WIDTH);
+            _questPanel.sizeDelta = new Vector2(panelWidth, MIN_PANEL_HEIGHT);
 
             // 创建背景
             CreateBackground(panelObj);
