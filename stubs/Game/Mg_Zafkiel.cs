@@ -62,6 +62,14 @@ namespace Duckov.Scenes
 		{
 			Instance = this;
 		}
+
+		private void OnDestroy()
+		{
+			if (Instance == this)
+			{
+				Instance = null;
+			}
+		}
 	}
 }
 
@@ -82,6 +90,14 @@ namespace Duckov.UI
 		{
 			Instance = this;
 		}
+
+		private void OnDestroy()
+		{
+			if (Instance == this)
+			{
+				Instance = null;
+			}
+		}
 	}
 }
 
@@ -96,6 +112,14 @@ namespace Duckov.Quests
 		private void Awake()
 		{
 			Instance = this;
+		}
+
+		private void OnDestroy()
+		{
+			if (Instance == this)
+			{
+				Instance = null;
+			}
 		}
 	}
 
