@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using Duckov.Modding;
 using UnityEngine;
 
+SodaCraft.Localizations.LocalizationManager.Initialized = true;
 var level = new GameObject("LevelManager").AddComponent<LevelManager>();
 var main = new GameObject("MainCharacter").AddComponent<CharacterMainControl>();
 CharacterMainControl.Main = main;
