@@ -58,15 +58,16 @@ namespace IntelligentScrolling
             // 预先获取listOpen字段的访问权限
             private static FieldInfo listOpenField = AccessTools.Field(typeof(BulletTypeHUD), "listOpen");
             [HarmonyPostfix]
-            static void Postfix(InputManager __instance, int dir)
+            static void Postfix(BulletTypeHUD __instance, int dir)
             {
                 bool listOpen = (bool)listOpenField.GetValue(__instance);
-                var interactableBase = __instance.characterMainControl.interactAction.MasterInteractableAround;
+                var inputManager = LevelManager.Instance.InputManager;
+                var interactableBase = inputManager.characterMainControl.interactAction.MasterInteractableAround;
                 // The wheel switches weapons only when the ammo list is closed and nothing
                 // interactable is nearby, so it never does two things at once.
                 if (!listOpen && interactableBase == null)
                 {
-                    __instance.SetSwitchWeaponInput(dir);
+                    inputManager.SetSwitchWeaponInput(dir);
                 }
             }
         }
