@@ -105,6 +105,13 @@ namespace AutoLootMod
     }
     
     /// <summary>
+    /// FilterMode转换器：按名称保存，读取时接受名称或数字
+    /// </summary>
+    public class FilterModeConverter : Newtonsoft.Json.Converters.StringEnumConverter
+    {
+    }
+    
+    /// <summary>
     /// FilterMode is saved through FilterModeConverter, so renaming a member can change how saved
     /// files load.
     /// </summary>

@@ -52,8 +52,8 @@ namespace AutoLootMod
                 ToggleUI();
             }
 
-            // 未启用时不继续处理
-            if (!config.Enabled)
+            // 未启用时不继续处理（开关键除外）
+            if (!config.Enabled && !Input.GetKeyDown(config.ToggleKey))
                 return;
 
             // 查找玩家
