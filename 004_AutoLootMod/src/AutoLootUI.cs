@@ -117,6 +117,22 @@ namespace AutoLootMod
         }
 
         /// <summary>
+        /// Import and reset replace the mod's config object, so the window takes up the one in
+        /// force and re-seeds its text inputs from it.
+        /// </summary>
+        private void UseModConfig()
+        {
+            config = modBehaviour.Config;
+            minWeaponValueInput = config.MinWeaponValue.ToString();
+            minArmorValueInput = config.MinArmorValue.ToString();
+            minValuableItemValueInput = config.MinValuableItemValue.ToString();
+            minAmmoQualityInput = config.MinAmmoQuality.ToString();
+            maxItemValueInput = config.MaxItemValue.ToString();
+            simplifiedMinValueInput = config.SimplifiedMinValue.ToString();
+            simplifiedMaxValueInput = config.SimplifiedMaxValue.ToString();
+        }
+
+        /// <summary>
         /// This rebuilds allItems from the game's item catalogue, sorted by name, and reads the
         /// list flags from config. It also collects the set of ammo calibers. Any exception is
         /// logged, and whatever was loaded up to that point is kept.
@@ -1329,6 +1345,7 @@ namespace AutoLootMod
                 if (modBehaviour.ImportConfig(importPath))
                 {
                     statusMessage = "配置已从 " + importFilePath + " 导入";
+                    UseModConfig();
                     SaveConfigSnapshot();
                     LoadAllItems();
                     FilterItems();
@@ -1365,6 +1382,7 @@ namespace AutoLootMod
                     if (modBehaviour.ImportConfigFromClipboard())
                     {
                         statusMessage = "配置已从剪切板导入";
+                        UseModConfig();
                         SaveConfigSnapshot();
                         LoadAllItems();
                         FilterItems();
@@ -1405,6 +1423,7 @@ namespace AutoLootMod
                 {
                     modBehaviour.ResetToDefaultConfig();
                     statusMessage = "配置已重置为默认值";
+                    UseModConfig();
                     SaveConfigSnapshot();
                     LoadAllItems();
                     FilterItems();

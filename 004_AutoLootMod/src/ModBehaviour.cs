@@ -17,6 +17,9 @@ namespace AutoLootMod
         private AutoLootUI ui;
         private HashSet<int> processedContainers = new HashSet<int>();
 
+        // 当前生效的配置（导入和重置会替换该对象）
+        public AutoLootConfig Config => config;
+
         void Start()
         {
             // 加载配置

@@ -63,10 +63,8 @@ namespace AutoLootMod
                     EventInfo eventInfo = localizationManagerType.GetEvent("OnSetLanguage", BindingFlags.Public | BindingFlags.Static);
                     if (eventInfo != null)
                     {
-                        // CreateDelegate binds this instance to OnGameLanguageChanged. The
-                        // handler's single object parameter has to fit the event's delegate
-                        // signature, or CreateDelegate throws and the catch below only logs a
-                        // warning.
+                        // CreateDelegate binds this instance to OnGameLanguageChanged, whose
+                        // SystemLanguage parameter matches the event's delegate signature.
                         Delegate eventHandler = Delegate.CreateDelegate(
                             eventInfo.EventHandlerType,
                             this,
@@ -118,7 +116,7 @@ namespace AutoLootMod
         /// <summary>
         /// 游戏语言变化回调
         /// </summary>
-        private void OnGameLanguageChanged(object systemLanguage)
+        private void OnGameLanguageChanged(SystemLanguage systemLanguage)
         {
             UnityEngine.Debug.Log($"[AutoLootMod] 检测到游戏语言变化: {systemLanguage}");
             // The event argument is only logged. The language is read again from CurrentLanguage,
