@@ -17,6 +17,9 @@ namespace AutoLootMod
         private AutoLootUI ui;
         private HashSet<int> processedContainers = new HashSet<int>();
 
+        // 当前生效的配置（导入和重置会替换该对象）
+        public AutoLootConfig Config => config;
+
         void Start()
         {
             // 加载配置
@@ -52,8 +55,8 @@ namespace AutoLootMod
                 ToggleUI();
             }
 
-            // 未启用时不继续处理
-            if (!config.Enabled)
+            // 未启用时不继续处理（开关键除外）
+            if (!config.Enabled && !Input.GetKeyDown(config.ToggleKey))
                 return;
 
             // 查找玩家
