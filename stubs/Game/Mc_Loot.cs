@@ -1,35 +1,9 @@
-// Stand-in for the game's loot boxes, gun settings, master keys, pet and item catalogue: InteractableLootbox, ItemSetting_Gun, MasterKeysManager, PetProxy, ItemAssetsCollection.
+// Stand-in for the game's gun settings, master keys, pet and item catalogue: ItemSetting_Gun, MasterKeysManager, PetProxy, ItemAssetsCollection.
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using ItemStatsSystem;
 using UnityEngine;
-
-public partial class InteractableBase : MonoBehaviour
-{
-}
-
-public partial class InteractableLootbox : InteractableBase
-{
-	public static event Action<InteractableLootbox> OnStartLoot;
-
-	public static event Action<InteractableLootbox> OnStopLoot;
-
-	/// <summary>The box's contents.</summary>
-	public Inventory Inventory { get; set; }
-
-	/// <summary>The game's start of looting this box: raises OnStartLoot.</summary>
-	public void StartLoot()
-	{
-		OnStartLoot?.Invoke(this);
-	}
-
-	/// <summary>The game's end of looting this box: raises OnStopLoot.</summary>
-	public void StopLoot()
-	{
-		OnStopLoot?.Invoke(this);
-	}
-}
 
 /// <summary>The gun setting on a gun item; the item's own Inventory is its magazine.</summary>
 public partial class ItemSetting_Gun : MonoBehaviour
