@@ -1,0 +1,54 @@
+// Stand-in for the game's health, item stats and food/drink usage (global Health, ItemStatsSystem.Stat, Duckov.ItemUsage.FoodDrink).
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+
+public partial class Health : MonoBehaviour
+{
+	public float MaxHealth { get; set; } = 100f;
+
+	public float CurrentHealth { get; set; } = 100f;
+
+	public bool IsDead => CurrentHealth <= 0f;
+}
+
+public partial class CharacterMainControl
+{
+	public Health Health { get; set; }
+}
+
+namespace ItemStatsSystem
+{
+	public partial class Stat
+	{
+		public Stat(string key, float baseValue)
+		{
+			Key = key;
+			BaseValue = baseValue;
+		}
+
+		public string Key { get; }
+
+		public float BaseValue { get; set; }
+
+		public float Value => BaseValue;
+	}
+
+	public partial class Item
+	{
+		public List<Stat> Stats { get; set; } = new List<Stat>();
+
+		/// <summary>The stat with that key, or null.</summary>
+		public Stat GetStat(string key) => Stats?.FirstOrDefault(s => s != null && s.Key == key);
+	}
+}
+
+namespace Duckov.ItemUsage
+{
+	/// <summary>On a food or drink item: what using it adds to energy and water.</summary>
+	public partial class FoodDrink : MonoBehaviour
+	{
+		public float energyValue;
+		public float waterValue;
+	}
+}
