@@ -165,7 +165,7 @@ namespace DeadNoDrop
                     try
                     {
                         // 遍历背包中的物品
-                        foreach (var item in __instance.MainCharacter.CharacterItem.Inventory)
+                        foreach (var item in __state)
                         {
                             try
                             {
