@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using Duckov.Utilities;
 using HarmonyLib;
@@ -10,6 +11,7 @@ using Xunit;
 public class DeadNoDropTests : IDisposable
 {
 	private static readonly string Data = Path.Combine(AppContext.BaseDirectory, "Data.txt");
+	private readonly List<LogType> _logTypes = new List<LogType>();
 	private readonly LevelManager _level;
 	private readonly Item _character, _armor, _bandage, _ammo;
 
@@ -17,6 +19,7 @@ public class DeadNoDropTests : IDisposable
 	{
 		EngineLoop.Reset();
 		new Harmony("tests").UnpatchAll("DeadNoDrop");
+		Application.logMessageReceived += (m, t, type) => _logTypes.Add(type);
 		_level = new GameObject("level").AddComponent<LevelManager>();
 		CharacterMainControl.Main = new GameObject("main").AddComponent<CharacterMainControl>();
 		CharacterMainControl.Main.CharacterItem = _character = NewItem("character");
@@ -39,6 +42,8 @@ public class DeadNoDropTests : IDisposable
 		ModTest.Activate("DeadNoDrop");
 		EngineLoop.Step();
 		_level.OnMainCharacterDie();
+		// Harmony came from the DLL's own resource (OnEnable) without an exception.
+		Assert.DoesNotContain(LogType.Exception, _logTypes);
 	}
 
 	private static bool Kept(Item item) => item.Tags.Contains(GameplayDataSettings.Tags.DontDropOnDeadInSlot);
