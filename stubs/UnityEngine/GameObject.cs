@@ -87,6 +87,7 @@ namespace UnityEngine
 
 		public Component AddComponent(Type componentType)
 		{
+			RequireComponent.AddRequired(this, componentType);
 			Component c = AddComponentInternal(componentType);
 			if (c is MonoBehaviour mb && activeInHierarchy)
 			{
