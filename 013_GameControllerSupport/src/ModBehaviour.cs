@@ -94,7 +94,7 @@ namespace GameControllerSupport
 			// The cloned text object belongs to this behaviour, so it is destroyed here along with
 			// it.
 			if(_text!=null)
-				UnityEngine.Object.Destroy(_text);
+				UnityEngine.Object.Destroy(_text.gameObject);
 			try
 			{
 				if (_coreEntryType != null)

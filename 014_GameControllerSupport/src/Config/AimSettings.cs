@@ -15,7 +15,7 @@ public class AimSettings
     /// </summary>
     private float _baseSensitivity = 300f;
     private float _adsSensitivity = 150f;
-    private float _deadZone = 0.01f;
+    private float _deadZone = 0.1f;
     private bool _enableAimAssist = true;
     private float _aimAssistStrength = 0.3f;
     private float _aimAssistRange = 15f;

@@ -13,12 +13,12 @@ public class MouseEmulatorSettings
     /// These initial values are assigned directly to the fields and do not pass through the setter
     /// clamps below.
     /// </summary>
-    private float _mouseSpeed = 550f;
-    private float _mouseAcceleration = 0.4f;
+    private float _mouseSpeed = 800f;
+    private float _mouseAcceleration = 0.3f;
     private bool _isEnabled = true;
     private bool _clampToScreen = true;
-    private float _scrollSpeed = 40f;
-    private float _scrollDeadZone = 0.01f;
+    private float _scrollSpeed = 2f;
+    private float _scrollDeadZone = 0.2f;
     private bool _enableScrollEmulation = true;
 
     /// <summary>
