@@ -1,4 +1,4 @@
-// Stand-in for the game's health, item stats and food/drink usage (global Health, ItemStatsSystem.Stat, Duckov.ItemUsage.FoodDrink).
+// Stand-in for the game's health and item stats (global Health, ItemStatsSystem.Stat).
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
@@ -40,15 +40,5 @@ namespace ItemStatsSystem
 
 		/// <summary>The stat with that key, or null.</summary>
 		public Stat GetStat(string key) => Stats?.FirstOrDefault(s => s != null && s.Key == key);
-	}
-}
-
-namespace Duckov.ItemUsage
-{
-	/// <summary>On a food or drink item: what using it adds to energy and water.</summary>
-	public partial class FoodDrink : MonoBehaviour
-	{
-		public float energyValue;
-		public float waterValue;
 	}
 }

@@ -1,4 +1,4 @@
-// Stand-in for the game's gameplay input (global namespace): InputManager, the level's InputManager, and the ammo-type HUD.
+// Stand-in for the game's gameplay input (global namespace): InputManager's weapon switch, and the ammo-type HUD.
 using System.Runtime.CompilerServices;
 using UnityEngine;
 
@@ -12,12 +12,8 @@ public partial class InputManager
 	public void SetSwitchWeaponInput(int dir)
 	{
 		SwitchWeaponInput = dir;
+		Record($"SetSwitchWeaponInput({dir})");
 	}
-}
-
-public partial class LevelManager
-{
-	public InputManager InputManager { get; set; }
 }
 
 public partial class BulletTypeHUD : MonoBehaviour

@@ -11,18 +11,18 @@ namespace Duckov.UI
 
 		public static event Action<ManagedUIElement> onClose;
 
-		public void Open()
+		public virtual void Open()
 		{
 			onOpen?.Invoke(this);
 		}
 
-		public void Close()
+		public virtual void Close()
 		{
 			onClose?.Invoke(this);
 		}
 	}
 
-	public partial class LootView : ManagedUIElement
+	public partial class LootView : View
 	{
 		/// <summary>The inventory being looted.</summary>
 		public Inventory TargetInventory { get; set; }

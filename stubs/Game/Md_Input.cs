@@ -70,8 +70,6 @@ public partial class InputManager : MonoBehaviour
 
 	public void Interact() => Record("Interact()");
 
-	public void SetSwitchWeaponInput(int dir) => Record($"SetSwitchWeaponInput({dir})");
-
 	public void SwitchItemAgent(int index) => Record($"SwitchItemAgent({index})");
 
 	public void SetSwitchBulletTypeInput(int dir) => Record($"SetSwitchBulletTypeInput({dir})");
@@ -112,16 +110,9 @@ public enum Teams
 	scav,
 }
 
-public partial class Health : MonoBehaviour
-{
-	public bool IsDead { get; set; }
-}
-
 public partial class CharacterMainControl
 {
 	public bool IsInAdsInput { get; set; }
-
-	public Health Health { get; set; }
 
 	public Teams Team { get; set; }
 

@@ -15,26 +15,6 @@ namespace ItemStatsSystem
 	/// <summary>The catalogue of item prefabs by type id; instances are clones of the prefab.</summary>
 	public partial class ItemAssetsCollection
 	{
-		private static readonly Dictionary<int, Item> s_Prefabs = new Dictionary<int, Item>();
-
-		static ItemAssetsCollection()
-		{
-			EngineLoop.OnReset += () => s_Prefabs.Clear();
-		}
-
-		/// <summary>Adds a prefab under its TypeID; false when that id is taken.</summary>
-		public static bool AddDynamicEntry(Item prefab)
-		{
-			if (prefab == null || s_Prefabs.ContainsKey(prefab.TypeID))
-			{
-				return false;
-			}
-			s_Prefabs[prefab.TypeID] = prefab;
-			return true;
-		}
-
-		public static Item GetPrefab(int typeID) => s_Prefabs.TryGetValue(typeID, out Item prefab) && prefab != null ? prefab : null;
-
 		/// <summary>An unknown id gives empty metadata (id 0).</summary>
 		public static ItemMetaData GetMetaData(int typeID)
 		{

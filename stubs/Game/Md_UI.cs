@@ -9,7 +9,7 @@ using UnityEngine;
 namespace Duckov.UI
 {
 	/// <summary>Open views form a stack; the active view is the one opened last and still open.</summary>
-	public partial class View : MonoBehaviour
+	public partial class View : ManagedUIElement
 	{
 		private static readonly List<View> s_Open = new List<View>();
 
@@ -27,15 +27,16 @@ namespace Duckov.UI
 			}
 		}
 
-		public void Open()
+		public override void Open()
 		{
 			s_Open.Remove(this);
 			s_Open.Add(this);
 			OnOpen();
+			base.Open();
 		}
 
 		/// <summary>OnClose runs while the view is still the active one; it leaves the stack afterwards.</summary>
-		public void Close()
+		public override void Close()
 		{
 			if (!s_Open.Contains(this))
 			{
@@ -43,6 +44,7 @@ namespace Duckov.UI
 			}
 			OnClose();
 			s_Open.Remove(this);
+			base.Close();
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
@@ -58,9 +60,6 @@ namespace Duckov.UI
 		}
 	}
 
-	public partial class LootView : View
-	{
-	}
 
 	/// <summary>The item tooltip: the game calls SetupItem when the pointer rests on an item.</summary>
 	public partial class ItemHoveringUI : MonoBehaviour
@@ -191,19 +190,23 @@ public partial class PauseMenu : UIPanel
 		}
 	}
 
+	/// <summary>The game's pause toggle: pauses the game and shows the menu, or hides it and resumes; time stands still while paused.</summary>
 	public static void Toggle()
 	{
+		GameManager.Paused = !GameManager.Paused;
+		Time.timeScale = GameManager.Paused ? 0f : 1f;
 		if (Instance == null)
 		{
 			return;
 		}
-		if (Instance.Shown)
+		Instance.gameObject.SetActive(GameManager.Paused);
+		if (GameManager.Paused)
 		{
-			Instance.Close();
+			Instance.Open();
 		}
 		else
 		{
-			Instance.Open();
+			Instance.Close();
 		}
 	}
 }

@@ -9,9 +9,21 @@ namespace ItemStatsSystem
 	{
 		private static readonly Dictionary<int, Item> s_DynamicEntries = new Dictionary<int, Item>();
 
-		/// <summary>The prefab registered for the type id, or null.</summary>
-		public static Item GetPrefab(int typeID) =>
-			s_DynamicEntries.TryGetValue(typeID, out Item prefab) && prefab != null ? prefab : null;
+		static ItemAssetsCollection()
+		{
+			EngineLoop.OnReset += () => s_DynamicEntries.Clear();
+		}
+
+		/// <summary>The prefab registered for the type id, else the catalogue's entry, or null.</summary>
+		public static Item GetPrefab(int typeID)
+		{
+			if (s_DynamicEntries.TryGetValue(typeID, out Item prefab) && prefab != null)
+			{
+				return prefab;
+			}
+			prefab = Instance?.entries.Find(e => e != null && e.typeID == typeID)?.prefab;
+			return prefab != null ? prefab : null;
+		}
 
 		/// <summary>Registers the prefab under its TypeID; false when that id is taken by a live prefab.</summary>
 		public static bool AddDynamicEntry(Item prefab)

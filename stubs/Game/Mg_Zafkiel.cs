@@ -30,21 +30,6 @@ public partial class GameManager : MonoBehaviour
 	public static bool Paused { get; internal set; }
 }
 
-/// <summary>The pause menu: while the game is paused it is shown, and time stands still.</summary>
-public partial class PauseMenu : MonoBehaviour
-{
-	public static void Toggle()
-	{
-		GameManager.Paused = !GameManager.Paused;
-		Time.timeScale = GameManager.Paused ? 0f : 1f;
-		PauseMenu menu = FindObjectOfType<PauseMenu>(true);
-		if (menu != null)
-		{
-			menu.gameObject.SetActive(GameManager.Paused);
-		}
-	}
-}
-
 namespace Duckov.Scenes
 {
 	public partial class SceneInfoEntry
@@ -75,7 +60,7 @@ namespace Duckov.Scenes
 
 namespace Duckov.UI
 {
-	public partial class View : MonoBehaviour
+	public partial class View
 	{
 	}
 

@@ -178,16 +178,20 @@ namespace UnityEngine.InputSystem
 	/// <summary>Keys by the input system's names (not KeyCode).</summary>
 	public enum Key
 	{
-		None, Space, Enter, Tab, Backquote, Quote, Semicolon, Comma, Period, Slash, Backslash, LeftBracket, RightBracket,
-		Minus, Equals, A, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
+		None, Space, Enter, Tab, Backquote, Quote, Semicolon, Comma, Period, Slash, Backslash, LeftBracket, RightBracket, Minus, Equals,
+		A, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
 		Digit1, Digit2, Digit3, Digit4, Digit5, Digit6, Digit7, Digit8, Digit9, Digit0,
 		LeftShift, RightShift, LeftAlt, RightAlt, LeftCtrl, RightCtrl, LeftMeta, RightMeta, ContextMenu, Escape,
 		LeftArrow, RightArrow, UpArrow, DownArrow, Backspace, PageDown, PageUp, Home, End, Insert, Delete,
+		CapsLock, NumLock, PrintScreen, ScrollLock, Pause,
+		NumpadEnter, NumpadDivide, NumpadMultiply, NumpadPlus, NumpadMinus, NumpadPeriod, NumpadEquals,
+		Numpad0, Numpad1, Numpad2, Numpad3, Numpad4, Numpad5, Numpad6, Numpad7, Numpad8, Numpad9,
+		F1, F2, F3, F4, F5, F6, F7, F8, F9, F10, F11, F12,
 	}
 
 	public partial class Keyboard : InputDevice
 	{
-		private static Keyboard s_Current;
+		private static Keyboard s_Current = new Keyboard();
 		private readonly Dictionary<Key, KeyControl> m_Keys = new Dictionary<Key, KeyControl>();
 
 		public static Keyboard current
@@ -206,7 +210,7 @@ namespace UnityEngine.InputSystem
 			{
 				if (!m_Keys.TryGetValue(key, out KeyControl control))
 				{
-					control = new KeyControl { keyCode = key };
+					control = new KeyControl(key);
 					m_Keys[key] = control;
 				}
 				return control;
@@ -240,11 +244,16 @@ namespace UnityEngine.InputSystem.Controls
 
 		public float pressPoint { get; set; } = 0.5f;
 
-		public bool isPressed => m_Value >= pressPoint;
+		public virtual bool isPressed => m_Value >= pressPoint;
 
-		public bool wasPressedThisFrame { get; private set; }
+		public virtual bool wasPressedThisFrame => m_PressedThisFrame;
 
-		public bool wasReleasedThisFrame { get; private set; }
+		public virtual bool wasReleasedThisFrame => m_ReleasedThisFrame;
+
+		private bool m_PressedThisFrame;
+
+		private bool m_ReleasedThisFrame;
+
 
 		public float ReadValue() => m_Value;
 
@@ -257,11 +266,11 @@ namespace UnityEngine.InputSystem.Controls
 			{
 				if (isPressed)
 				{
-					wasPressedThisFrame = true;
+					m_PressedThisFrame = true;
 				}
 				else
 				{
-					wasReleasedThisFrame = true;
+					m_ReleasedThisFrame = true;
 				}
 				s_Edged.Add(this);
 			}
@@ -284,8 +293,8 @@ namespace UnityEngine.InputSystem.Controls
 			s_Edged.Clear();
 			foreach (ButtonControl b in edged)
 			{
-				b.wasPressedThisFrame = false;
-				b.wasReleasedThisFrame = false;
+				b.m_PressedThisFrame = false;
+				b.m_ReleasedThisFrame = false;
 			}
 			foreach (ButtonControl b in edged)
 			{
@@ -298,9 +307,45 @@ namespace UnityEngine.InputSystem.Controls
 		}
 	}
 
+	/// <summary>A keyboard key: set directly, or held through the legacy Input state of the same physical key.</summary>
 	public partial class KeyControl : ButtonControl
 	{
-		public Key keyCode { get; internal set; }
+		private readonly KeyCode m_LegacyKey;
+
+		internal KeyControl(Key key)
+		{
+			keyCode = key;
+			m_LegacyKey = ToKeyCode(key);
+		}
+
+		public Key keyCode { get; }
+
+		public override bool isPressed => base.isPressed || Input.GetKey(m_LegacyKey);
+
+		public override bool wasPressedThisFrame => base.wasPressedThisFrame || Input.GetKeyDown(m_LegacyKey);
+
+		public override bool wasReleasedThisFrame => base.wasReleasedThisFrame || Input.GetKeyUp(m_LegacyKey);
+
+		private static readonly Dictionary<Key, KeyCode> s_Renamed = new Dictionary<Key, KeyCode>
+		{
+			{ Key.Enter, KeyCode.Return }, { Key.Backquote, KeyCode.BackQuote }, { Key.LeftCtrl, KeyCode.LeftControl },
+			{ Key.RightCtrl, KeyCode.RightControl }, { Key.LeftMeta, KeyCode.LeftCommand }, { Key.RightMeta, KeyCode.RightCommand },
+			{ Key.ContextMenu, KeyCode.Menu }, { Key.NumLock, KeyCode.Numlock }, { Key.PrintScreen, KeyCode.Print },
+			{ Key.NumpadEnter, KeyCode.KeypadEnter }, { Key.NumpadDivide, KeyCode.KeypadDivide },
+			{ Key.NumpadMultiply, KeyCode.KeypadMultiply }, { Key.NumpadPlus, KeyCode.KeypadPlus },
+			{ Key.NumpadMinus, KeyCode.KeypadMinus }, { Key.NumpadPeriod, KeyCode.KeypadPeriod }, { Key.NumpadEquals, KeyCode.KeypadEquals },
+		};
+
+		/// <summary>The legacy key of the same physical key: same name, or Digit1 → Alpha1, Numpad1 → Keypad1 and the renamed ones.</summary>
+		private static KeyCode ToKeyCode(Key key)
+		{
+			if (s_Renamed.TryGetValue(key, out KeyCode code))
+			{
+				return code;
+			}
+			string name = key.ToString().Replace("Digit", "Alpha").Replace("Numpad", "Keypad");
+			return Enum.TryParse(name, out code) ? code : KeyCode.None;
+		}
 	}
 
 	public partial class Vector2Control

@@ -1,4 +1,4 @@
-// Stand-in for Unity's uGUI and TextMeshPro: RectTransform layout by anchors, Canvas, Graphic/Image, GraphicRaycaster over screen rectangles, TextMeshProUGUI.
+// Stand-in for Unity's uGUI: RectTransform layout by anchors, Canvas, Graphic/Image, GraphicRaycaster over screen rectangles.
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine.EventSystems;
@@ -197,17 +197,5 @@ namespace UnityEngine.UI
 				}
 			}
 		}
-	}
-}
-
-namespace TMPro
-{
-	public abstract partial class TMP_Text : UnityEngine.UI.MaskableGraphic
-	{
-		public virtual string text { get; set; } = "";
-	}
-
-	public partial class TextMeshProUGUI : TMP_Text
-	{
 	}
 }

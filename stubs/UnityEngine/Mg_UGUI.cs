@@ -1,67 +1,11 @@
-// Stand-in for the engine's uGUI: RectTransform, Canvas, UnityEvent, UIBehaviour and UnityEngine.UI components; plain stored values, no layout or drawing.
+// Stand-in for the engine's uGUI controls and helpers: Selectable, Button, Toggle, Slider, layout groups, CanvasScaler settings, UnityEvent<T0>, RectOffset, TextAnchor, Resources.Load; plain stored values, no layout or drawing.
 using System.Collections.Generic;
 using UnityEngine.EventSystems;
 
 namespace UnityEngine
 {
-	public partial class RectTransform : Transform
-	{
-		public Vector2 anchorMin { get; set; } = new Vector2(0.5f, 0.5f);
-		public Vector2 anchorMax { get; set; } = new Vector2(0.5f, 0.5f);
-		public Vector2 pivot { get; set; } = new Vector2(0.5f, 0.5f);
-		public Vector2 anchoredPosition { get; set; }
-		public Vector2 sizeDelta { get; set; } = new Vector2(100f, 100f);
-
-		/// <summary>The lower left corner relative to the lower left anchor; setting it moves that corner only.</summary>
-		public Vector2 offsetMin
-		{
-			get => anchoredPosition - sizeDelta * pivot;
-			set
-			{
-				Vector2 d = value - offsetMin;
-				sizeDelta -= d;
-				anchoredPosition += d * (Vector2.one - pivot);
-			}
-		}
-
-		/// <summary>The upper right corner relative to the upper right anchor; setting it moves that corner only.</summary>
-		public Vector2 offsetMax
-		{
-			get => anchoredPosition + sizeDelta * (Vector2.one - pivot);
-			set
-			{
-				Vector2 d = value - offsetMax;
-				sizeDelta += d;
-				anchoredPosition += d * pivot;
-			}
-		}
-
-		internal override void CopyFrom(Transform other)
-		{
-			base.CopyFrom(other);
-			if (other is RectTransform r)
-			{
-				anchorMin = r.anchorMin;
-				anchorMax = r.anchorMax;
-				pivot = r.pivot;
-				anchoredPosition = r.anchoredPosition;
-				sizeDelta = r.sizeDelta;
-			}
-		}
-	}
-
-	public enum RenderMode
-	{
-		ScreenSpaceOverlay = 0,
-		ScreenSpaceCamera = 1,
-		WorldSpace = 2,
-	}
-
 	public partial class Canvas : Behaviour
 	{
-		public RenderMode renderMode { get; set; }
-		public int sortingOrder { get; set; }
-
 		/// <summary>Text is measured when read, so there is nothing to bring up to date.</summary>
 		public static void ForceUpdateCanvases()
 		{
@@ -98,26 +42,7 @@ namespace UnityEngine
 
 namespace UnityEngine.Events
 {
-	public delegate void UnityAction();
-
 	public delegate void UnityAction<T0>(T0 arg0);
-
-	public partial class UnityEvent
-	{
-		private readonly List<UnityAction> m_Calls = new List<UnityAction>();
-
-		public void AddListener(UnityAction call) => m_Calls.Add(call);
-		public void RemoveListener(UnityAction call) => m_Calls.Remove(call);
-		public void RemoveAllListeners() => m_Calls.Clear();
-
-		public void Invoke()
-		{
-			foreach (UnityAction call in m_Calls.ToArray())
-			{
-				call();
-			}
-		}
-	}
 
 	public partial class UnityEvent<T0>
 	{
@@ -154,34 +79,6 @@ namespace UnityEngine.EventSystems
 namespace UnityEngine.UI
 {
 	using UnityEngine.Events;
-
-	/// <summary>A UI graphic lives on a RectTransform: one replaces the plain Transform when the graphic wakes or is first measured.</summary>
-	public abstract partial class Graphic : UIBehaviour
-	{
-		public Color color { get; set; } = Color.white;
-
-		public RectTransform rectTransform => transform as RectTransform ?? gameObject.AddComponent<RectTransform>();
-
-		protected override void Awake()
-		{
-			_ = rectTransform;
-		}
-	}
-
-	public abstract partial class MaskableGraphic : Graphic
-	{
-	}
-
-	public partial class Image : MaskableGraphic
-	{
-		public enum Type
-		{
-			Simple, Sliced, Tiled, Filled,
-		}
-
-		public Sprite sprite { get; set; }
-		public Type type { get; set; }
-	}
 
 	public partial class CanvasScaler : UIBehaviour
 	{
