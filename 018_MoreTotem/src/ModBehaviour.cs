@@ -107,18 +107,7 @@ namespace MoreTotem
         /// <summary>
         /// Names from the root down, joined by '/', as GemPrefs builds its path keys.
         /// </summary>
-        internal static string GetTransformPathProxy(Transform t)
-        {
-            if (t == null) return "<null>";
-            var stack = new List<string>();
-            while (t != null)
-            {
-                stack.Add(t.name);
-                t = t.parent;
-            }
-            stack.Reverse();
-            return string.Join("/", stack);
-        }
+        internal static string GetTransformPathProxy(Transform t) => GemPrefs.BuildTransformPath(t);
 
         /// <summary>
         /// Re-applies the saved counts to every live slot collection, before characters or levels

@@ -137,7 +137,7 @@ namespace MoreTotem.Services
             return string.Empty;
         }
 
-        private static string BuildTransformPath(Transform t)
+        internal static string BuildTransformPath(Transform t)
         {
             if (t == null) return "<null>";
             var stack = new List<string>();
