@@ -37,6 +37,14 @@ namespace Duckov.Modding
 	/// <summary>The game's loader part: loads a mod DLL, creates its ModBehaviour on a new GameObject, and later removes it.</summary>
 	public static partial class ModLoader
 	{
+		static ModLoader()
+		{
+			// As in the game's runtime, a reference resolves to an assembly already loaded under that name
+			// (such as the 0Harmony a mod loads from its own resource).
+			AppDomain.CurrentDomain.AssemblyResolve += (sender, e) =>
+				AppDomain.CurrentDomain.GetAssemblies().FirstOrDefault(a => a.GetName().Name == new AssemblyName(e.Name).Name);
+		}
+
 		public static ModBehaviour Activate(string dllPath)
 		{
 			string fullPath = Path.GetFullPath(dllPath);

@@ -1,4 +1,4 @@
-// Stand-in for the game's part: sets up a level in the base with a main character, activates each mod DLL named on the
+// Stand-in for the game's part: sets up a level in the base with a main character, the game clock and the item catalogue, activates each mod DLL named on the
 // command line, steps frames, presses in the next frame the key named on each line of standard input, and at end of
 // input deactivates the mods and exits.
 using System;
@@ -13,6 +13,8 @@ CharacterMainControl.Main = main;
 main.CurrentWater = 50f;
 main.CurrentEnergy = 50f;
 var storage = new GameObject("PlayerStorage").AddComponent<PlayerStorage>();
+new GameObject("GameClock").AddComponent<GameClock>();
+ItemStatsSystem.ItemAssetsCollection.Instance = ScriptableObject.CreateInstance<ItemStatsSystem.ItemAssetsCollection>();
 
 var mods = new List<ModBehaviour>();
 foreach (string path in args)
