@@ -162,13 +162,6 @@ namespace UnityEngine
 
 	public static partial class Physics
 	{
-		/// <summary>Plain: the stand-in world has no surfaces, so a ray hits nothing.</summary>
-		public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance, int layerMask)
-		{
-			hitInfo = default;
-			return false;
-		}
-
 		/// <summary>The enabled colliders on active objects of the mask's layers whose position lies within the radius.</summary>
 		public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask) =>
 			Object.FindObjectsOfType<Collider>()
