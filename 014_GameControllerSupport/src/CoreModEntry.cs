@@ -71,6 +71,7 @@ namespace GameControllerSupport
             FocusManager.Initialize();
             ButtonIconManager.Initialize();
             GamepadMouseEmulator.Initialize();
+            new GameObject("DebugCommands").AddComponent<GameControllerSupportCore.Tools.DebugCommands>();
 
             Log("Core systems initialized");
         }
