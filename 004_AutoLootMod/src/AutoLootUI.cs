@@ -98,16 +98,7 @@ namespace AutoLootMod
             // 初始化标签页名称
             RefreshUILanguage();
 
-            // 初始化数值输入框
-            minWeaponValueInput = config.MinWeaponValue.ToString();
-            minArmorValueInput = config.MinArmorValue.ToString();
-            minValuableItemValueInput = config.MinValuableItemValue.ToString();
-            minAmmoQualityInput = config.MinAmmoQuality.ToString();
-            maxItemValueInput = config.MaxItemValue.ToString();
-
-            // 初始化简化模式输入框
-            simplifiedMinValueInput = config.SimplifiedMinValue.ToString();
-            simplifiedMaxValueInput = config.SimplifiedMaxValue.ToString();
+            UseModConfig(config);
 
             // 应用UI缩放
             ApplyUIScale();
@@ -117,17 +108,21 @@ namespace AutoLootMod
         }
 
         /// <summary>
-        /// Import and reset replace the mod's config object, so the window takes up the one in
-        /// force and re-seeds its text inputs from it.
+        /// Takes up the config and seeds the text inputs from it. Import and reset replace the mod's
+        /// config object, so the window calls this again with the one in force.
         /// </summary>
-        private void UseModConfig()
+        private void UseModConfig(AutoLootConfig cfg)
         {
-            config = modBehaviour.Config;
+            config = cfg;
+
+            // 初始化数值输入框
             minWeaponValueInput = config.MinWeaponValue.ToString();
             minArmorValueInput = config.MinArmorValue.ToString();
             minValuableItemValueInput = config.MinValuableItemValue.ToString();
             minAmmoQualityInput = config.MinAmmoQuality.ToString();
             maxItemValueInput = config.MaxItemValue.ToString();
+
+            // 初始化简化模式输入框
             simplifiedMinValueInput = config.SimplifiedMinValue.ToString();
             simplifiedMaxValueInput = config.SimplifiedMaxValue.ToString();
         }
@@ -1345,7 +1340,7 @@ namespace AutoLootMod
                 if (modBehaviour.ImportConfig(importPath))
                 {
                     statusMessage = "配置已从 " + importFilePath + " 导入";
-                    UseModConfig();
+                    UseModConfig(modBehaviour.Config);
                     SaveConfigSnapshot();
                     LoadAllItems();
                     FilterItems();
@@ -1382,7 +1377,7 @@ namespace AutoLootMod
                     if (modBehaviour.ImportConfigFromClipboard())
                     {
                         statusMessage = "配置已从剪切板导入";
-                        UseModConfig();
+                        UseModConfig(modBehaviour.Config);
                         SaveConfigSnapshot();
                         LoadAllItems();
                         FilterItems();
@@ -1423,7 +1418,7 @@ namespace AutoLootMod
                 {
                     modBehaviour.ResetToDefaultConfig();
                     statusMessage = "配置已重置为默认值";
-                    UseModConfig();
+                    UseModConfig(modBehaviour.Config);
                     SaveConfigSnapshot();
                     LoadAllItems();
                     FilterItems();
