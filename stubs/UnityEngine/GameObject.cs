@@ -125,14 +125,6 @@ namespace UnityEngine
 
 		public Component GetComponent(Type type) => m_Components.FirstOrDefault(c => !c.m_Destroyed && type.IsInstanceOfType(c));
 
-		public Component GetComponent(string type) => m_Components.FirstOrDefault(c => !c.m_Destroyed && c.GetType().Name == type);
-
-		public bool TryGetComponent<T>(out T component)
-		{
-			component = GetComponent<T>();
-			return component != null;
-		}
-
 		public T[] GetComponents<T>() => GetComponents(typeof(T)).Cast<T>().ToArray();
 
 		public Component[] GetComponents(Type type) => m_Components.Where(c => !c.m_Destroyed && type.IsInstanceOfType(c)).ToArray();
@@ -196,8 +188,6 @@ namespace UnityEngine
 			}
 			return s_Live.OfType<GameObject>().FirstOrDefault(g => g.activeInHierarchy && g.name == name);
 		}
-
-		public static GameObject FindWithTag(string tag) => s_Live.OfType<GameObject>().FirstOrDefault(g => g.activeInHierarchy && g.tag == tag);
 
 		internal override void OnDestroyObject()
 		{
@@ -286,8 +276,6 @@ namespace UnityEngine
 		public T GetComponent<T>() => m_GameObject.GetComponent<T>();
 
 		public Component GetComponent(Type type) => m_GameObject.GetComponent(type);
-
-		public bool TryGetComponent<T>(out T component) => m_GameObject.TryGetComponent(out component);
 
 		public T[] GetComponents<T>() => m_GameObject.GetComponents<T>();
 
@@ -491,6 +479,5 @@ namespace UnityEngine
 
 		public void StopAllCoroutines() => m_Coroutines.Clear();
 
-		public static void print(object message) => Debug.Log(message);
 	}
 }

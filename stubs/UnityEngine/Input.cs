@@ -16,18 +16,6 @@ namespace UnityEngine
 
 		public static bool GetKeyUp(KeyCode key) => s_Up.Contains(key);
 
-		public static bool anyKey => s_Held.Count > 0;
-
-		public static bool anyKeyDown => s_Down.Count > 0;
-
-		public static Vector3 mousePosition { get; set; }
-
-		public static bool GetMouseButton(int button) => GetKey(KeyCode.Mouse0 + button);
-
-		public static bool GetMouseButtonDown(int button) => GetKeyDown(KeyCode.Mouse0 + button);
-
-		public static bool GetMouseButtonUp(int button) => GetKeyUp(KeyCode.Mouse0 + button);
-
 		/// <summary>Stand-in: holds or releases a key; the change is seen as down or up in the next frame.</summary>
 		public static void SetKey(KeyCode key, bool held)
 		{
@@ -65,7 +53,6 @@ namespace UnityEngine
 			s_Down.Clear();
 			s_Up.Clear();
 			s_Taps.Clear();
-			mousePosition = Vector3.zero;
 		}
 	}
 

@@ -26,8 +26,6 @@ namespace UnityEngine
 			set => m_Name = value;
 		}
 
-		public HideFlags hideFlags { get; set; }
-
 		public int GetInstanceID() => m_InstanceId;
 
 		private static bool IsNull(Object o) => ReferenceEquals(o, null) || o.m_Destroyed;
@@ -63,8 +61,6 @@ namespace UnityEngine
 		}
 
 		public static void Destroy(Object obj, float t) => Destroy(obj);
-
-		public static void DestroyImmediate(Object obj) => Destroy(obj);
 
 		internal virtual void OnDestroyObject()
 		{
@@ -164,20 +160,6 @@ namespace UnityEngine
 			Component c => c.gameObject != null && c.gameObject.activeInHierarchy,
 			_ => true,
 		};
-	}
-
-	[Flags]
-	public enum HideFlags
-	{
-		None = 0,
-		HideInHierarchy = 1,
-		HideInInspector = 2,
-		DontSaveInEditor = 4,
-		NotEditable = 8,
-		DontSaveInBuild = 16,
-		DontUnloadUnusedAsset = 32,
-		DontSave = 52,
-		HideAndDontSave = 61,
 	}
 
 	public static partial class Resources

@@ -14,8 +14,6 @@ namespace UnityEngine
 		public static float time { get; internal set; }
 		public static float unscaledTime { get; internal set; }
 		public static float realtimeSinceStartup => unscaledTime;
-		public static float timeSinceLevelLoad => time;
-		public static float fixedDeltaTime { get; set; } = 0.02f;
 		public static float timeScale { get; set; } = 1f;
 		public static int frameCount { get; internal set; }
 	}
@@ -39,9 +37,6 @@ namespace UnityEngine
 		public static void LogWarning(object message, Object context) => LogWarning(message);
 		public static void LogError(object message) => Write(LogType.Error, message, "");
 		public static void LogError(object message, Object context) => LogError(message);
-		public static void LogFormat(string format, params object[] args) => Log(string.Format(format, args));
-		public static void LogWarningFormat(string format, params object[] args) => LogWarning(string.Format(format, args));
-		public static void LogErrorFormat(string format, params object[] args) => LogError(string.Format(format, args));
 		public static void LogException(Exception exception) =>
 			Write(LogType.Exception, exception == null ? "null" : $"{exception.GetType().Name}: {exception.Message}", exception?.StackTrace ?? "");
 		public static void LogException(Exception exception, Object context) => LogException(exception);
@@ -66,16 +61,6 @@ namespace UnityEngine
 		Ukrainian, Vietnamese, ChineseSimplified, ChineseTraditional, Unknown,
 	}
 
-	public enum RuntimePlatform
-	{
-		OSXEditor = 0,
-		OSXPlayer = 1,
-		WindowsPlayer = 2,
-		WindowsEditor = 7,
-		LinuxPlayer = 13,
-		LinuxEditor = 16,
-	}
-
 	public static partial class Application
 	{
 		public delegate void LogCallback(string condition, string stackTrace, LogType type);
@@ -86,27 +71,11 @@ namespace UnityEngine
 		public static SystemLanguage systemLanguage { get; set; } = SystemLanguage.English;
 		public static string dataPath { get; set; } = Path.Combine(Path.GetTempPath(), "standin-game", "Data");
 		public static string persistentDataPath { get; set; } = Path.Combine(Path.GetTempPath(), "standin-game", "Persistent");
-		public static string streamingAssetsPath => Path.Combine(dataPath, "StreamingAssets");
-		public static bool isPlaying => true;
-		public static bool isFocused => true;
-		public static string version => "1.0.0";
-		public static string productName => "StandInGame";
-		public static string unityVersion => "2022.3.0f1";
-		public static RuntimePlatform platform => RuntimePlatform.LinuxPlayer;
-		public static int targetFrameRate { get; set; } = -1;
 
 		internal static void RaiseLog(string condition, string stackTrace, LogType type)
 		{
 			logMessageReceived?.Invoke(condition, stackTrace, type);
 			logMessageReceivedThreaded?.Invoke(condition, stackTrace, type);
-		}
-
-		public static void Quit()
-		{
-		}
-
-		public static void OpenURL(string url)
-		{
 		}
 
 		internal static void ResetState()
@@ -121,8 +90,6 @@ namespace UnityEngine
 	{
 		public static int width { get; set; } = 1920;
 		public static int height { get; set; } = 1080;
-		public static float dpi { get; set; } = 96f;
-		public static bool fullScreen { get; set; } = true;
 	}
 
 	public enum CursorLockMode
@@ -177,10 +144,6 @@ namespace UnityEngine
 		internal override bool KeepWaiting => Time.time < m_Until - 1e-5f;
 	}
 
-	public sealed partial class WaitForEndOfFrame : YieldInstruction
-	{
-	}
-
 	public abstract partial class CustomYieldInstruction : IEnumerator
 	{
 		public abstract bool keepWaiting { get; }
@@ -189,18 +152,6 @@ namespace UnityEngine
 		public void Reset()
 		{
 		}
-	}
-
-	public sealed partial class WaitForSecondsRealtime : CustomYieldInstruction
-	{
-		private readonly float m_Until;
-
-		public WaitForSecondsRealtime(float seconds)
-		{
-			m_Until = Time.unscaledTime + seconds;
-		}
-
-		public override bool keepWaiting => Time.unscaledTime < m_Until - 1e-5f;
 	}
 
 	public sealed partial class WaitUntil : CustomYieldInstruction
@@ -213,18 +164,6 @@ namespace UnityEngine
 		}
 
 		public override bool keepWaiting => !m_Predicate();
-	}
-
-	public sealed partial class WaitWhile : CustomYieldInstruction
-	{
-		private readonly Func<bool> m_Predicate;
-
-		public WaitWhile(Func<bool> predicate)
-		{
-			m_Predicate = predicate;
-		}
-
-		public override bool keepWaiting => m_Predicate();
 	}
 
 	/// <summary>Runs its routine a step at a time: at once when started, then once a frame after Update while what it yielded still waits.</summary>

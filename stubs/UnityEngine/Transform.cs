@@ -27,25 +27,11 @@ namespace UnityEngine
 			set => localRotation = m_Parent == null ? value : Quaternion.Inverse(m_Parent.rotation) * value;
 		}
 
-		public Vector3 eulerAngles
-		{
-			get => rotation.eulerAngles;
-			set => rotation = Quaternion.Euler(value);
-		}
-
-		public Vector3 localEulerAngles
-		{
-			get => localRotation.eulerAngles;
-			set => localRotation = Quaternion.Euler(value);
-		}
-
 		public Vector3 forward => rotation * Vector3.forward;
 
 		public Vector3 right => rotation * Vector3.right;
 
 		public Vector3 up => rotation * Vector3.up;
-
-		public Vector3 lossyScale => localScale;
 
 		public Transform parent
 		{
@@ -96,18 +82,6 @@ namespace UnityEngine
 			return current;
 		}
 
-		public bool IsChildOf(Transform p)
-		{
-			for (Transform t = this; t != null; t = t.m_Parent)
-			{
-				if (t == p)
-				{
-					return true;
-				}
-			}
-			return false;
-		}
-
 		public int GetSiblingIndex() => m_Parent == null ? 0 : m_Parent.m_Children.IndexOf(this);
 
 		public void SetSiblingIndex(int index)
@@ -121,23 +95,6 @@ namespace UnityEngine
 		}
 
 		public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
-
-		public void SetAsFirstSibling() => SetSiblingIndex(0);
-
-		public void SetPositionAndRotation(Vector3 p, Quaternion r)
-		{
-			position = p;
-			rotation = r;
-		}
-
-		public void LookAt(Vector3 worldPosition)
-		{
-			Vector3 dir = worldPosition - position;
-			if (dir.sqrMagnitude > 0f)
-			{
-				rotation = Quaternion.LookRotation(dir);
-			}
-		}
 
 		public IEnumerator GetEnumerator() => m_Children.ToArray().GetEnumerator();
 
