@@ -85,21 +85,21 @@ namespace MoreTotem
         /// </summary>
         internal static void TrySetOwnerGemCountOnOwner(SlotCollection col, int count)
         {
-            try
-            {
-                Item owner = col != null ? col.GetComponentInParent<Item>(true) : null;
-                if (owner != null) owner.Variables.SetInt(GemCountVar, count);
-            }
-            catch { }
+            TrySetOwnerCount(col, GemCountVar, count);
         }
 
         // Non-public on purpose: GemOwnerSyncer finds it by reflection with Static | NonPublic.
         private static void TrySetWeaponTotemCountOnOwner(SlotCollection col, int count)
         {
+            TrySetOwnerCount(col, TotemCountVar, count);
+        }
+
+        private static void TrySetOwnerCount(SlotCollection col, string variable, int count)
+        {
             try
             {
                 Item owner = col != null ? col.GetComponentInParent<Item>(true) : null;
-                if (owner != null) owner.Variables.SetInt(TotemCountVar, count);
+                if (owner != null) owner.Variables.SetInt(variable, count);
             }
             catch { }
         }
