@@ -68,7 +68,22 @@ namespace ItemStatsSystem
 
 		public int MaxStackCount { get; set; } = 1;
 
-		public int StackCount { get; set; } = 1;
+		private int stackCount = 1;
+
+		/// <summary>The units in this stack; a stack set to none goes away.</summary>
+		public int StackCount
+		{
+			get => stackCount;
+			set
+			{
+				stackCount = value;
+				if (value <= 0)
+				{
+					Detach();
+					Destroy(gameObject);
+				}
+			}
+		}
 
 		public bool Stackable => MaxStackCount > 1;
 
@@ -88,11 +103,6 @@ namespace ItemStatsSystem
 			}
 			StackCount += moved;
 			other.StackCount -= moved;
-			if (other.StackCount <= 0)
-			{
-				other.Detach();
-				Destroy(other.gameObject);
-			}
 		}
 
 		/// <summary>Takes the item out of the inventory or slot that holds it.</summary>

@@ -72,6 +72,24 @@ public class AutoEatDrinkTests : IDisposable
 	}
 
 	[Fact]
+	public void TheLastUnitOfAStackIsEatenOnceAndLeavesTheBag()
+	{
+		_main.CurrentEnergy = 30f;
+		_main.CurrentWater = 80f;
+		Item cracker = Add("cracker", "Food", 20f, 0f, stack: 5);
+		cracker.StackCount = 1;
+		ModTest.Activate("AutoEatAndDrink");
+		EngineLoop.Step(1f);
+		Assert.Equal(50f, _main.CurrentEnergy);
+		Assert.Empty(_bag.Content);
+
+		_main.CurrentEnergy = 30f;
+		EngineLoop.Step(1f);
+		Assert.Equal(30f, _main.CurrentEnergy);
+		Assert.Single(_main.PoppedTexts);
+	}
+
+	[Fact]
 	public void LowWaterDrinksTheBestAffordableDrinkAndRemovesIt()
 	{
 		_main.CurrentEnergy = 80f;
