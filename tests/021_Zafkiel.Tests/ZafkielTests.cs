@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using Duckov.Modding;
 using Duckov.Quests;
 using Duckov.Scenes;
@@ -256,5 +257,18 @@ public class ZafkielTests
 
 		ModLoader.Deactivate(mod);
 		Assert.Null(Object.FindObjectOfType<CoreSetting>());
+	}
+	[Fact]
+	public void ModStartsInTheLanguageTheGameAlreadyUses()
+	{
+		typeof(I18nManager).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+		LocalizationManager.Initialized = true;
+		LocalizationManager.SetLanguage(SystemLanguage.English);
+		ModTest.Activate("Zafkiel");
+		EngineLoop.Step();
+		Press(KeyCode.Slash);
+		Assert.Equal("Mod Settings", Title);
+		LocalizationManager.SetLanguage(SystemLanguage.Chinese);
+		Assert.Equal("zh-cn", I18nManager.Instance.CurrentLanguage);
 	}
 }

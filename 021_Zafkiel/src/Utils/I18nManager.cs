@@ -40,10 +40,11 @@ namespace Zafkiel.Utils
         private I18nManager()
         {
             LoadAllLanguages();
-            // This branch only subscribes; until the first language event, CurrentLanguage keeps
-            // its default. The other branch sets English and attaches no handler.
+            // This branch starts in the game's current language and follows later changes. The
+            // other branch sets English and attaches no handler.
             if (LocalizationManager.Initialized)
             {
+                TrySetCurrentLang(LocalizationManager.CurrentLanguage);
                 LocalizationManager.OnSetLanguage += TrySetCurrentLang;
             }
             else
