@@ -65,6 +65,7 @@ public class ZafkielTests
 	private static GameObject TrackerCanvas => GameObject.Find("Fenroza.QuestTrack.Canvas");
 	private static TextMeshProUGUI TrackerText => TrackerCanvas.GetComponentInChildren<TextMeshProUGUI>();
 	private static float PanelWidth => ((RectTransform)TrackerCanvas.transform.Find("Fenroza.QuestTrack.Panel")).sizeDelta.x;
+	private static float PanelHeight => ((RectTransform)TrackerCanvas.transform.Find("Fenroza.QuestTrack.Panel")).sizeDelta.y;
 	private static GameObject Settings => GameObject.Find("Kurumi.CoreSetting");
 	private static string Title => Settings.GetComponentInChildren<TextMeshProUGUI>().text;
 
@@ -145,12 +146,25 @@ public class ZafkielTests
 		EngineLoop.Step(1.6f);
 		Assert.EndsWith("Q4\n - d", TrackerText.text);
 		Assert.Equal(22f, TrackerText.fontSize);
-		Assert.Equal(20 * 24 + 40, PanelWidth);
+		Assert.Equal(43 * 11 + 40, PanelWidth);
 
 		Screen.width = 1280;
 		EngineLoop.Step(1.6f);
 		Assert.Equal(18f, TrackerText.fontSize);
-		Assert.Equal(10 * 20 + 40, PanelWidth);
+		Assert.Equal(22 * 9 + 40, PanelWidth);
+	}
+
+	[Fact]
+	public void AfterAResolutionChangeThePanelIsSizedForTheNewFontSize()
+	{
+		for (int i = 1; i <= 7; i++) AddQuest(i, "Q" + i, "t");
+		Screen.width = 2000;
+		Start();
+		Press(KeyCode.Period);
+		Screen.width = 3000;
+		EngineLoop.Step(1.6f);
+		Assert.Equal(22f, TrackerText.fontSize);
+		Assert.InRange(TrackerText.preferredHeight, 1f, PanelHeight - 40);
 	}
 
 	[Fact]

@@ -178,6 +178,7 @@ namespace Zafkiel.Features
                 _charWidth = 20f; // 调整小分辨率字符宽度
                 if (_questText != null) _questText.fontSize = 18;
             }
+            if (_measurerText != null) _measurerText.fontSize = _questText.fontSize;
         }
 
         private void CreateCanvas()
