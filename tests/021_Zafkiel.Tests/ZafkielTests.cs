@@ -272,6 +272,7 @@ public class ZafkielTests
 		ModLoader.Deactivate(mod);
 		Assert.Null(Object.FindObjectOfType<CoreSetting>());
 	}
+
 	[Fact]
 	public void ModStartsInTheLanguageTheGameAlreadyUses()
 	{
