@@ -247,6 +247,24 @@ public sealed class MenuTests : IDisposable
 	}
 
 	[Fact]
+	public void WhilePausedBClosesTheViewAndABTheCooldownLaterInRealTimeHidesThePauseMenu()
+	{
+		new GameObject("Player").AddComponent<CharacterInputControl>();
+		PauseMenu pause = new GameObject("PauseMenu").AddComponent<PauseMenu>();
+		EngineLoop.Run(11);
+		PauseMenu.Toggle();
+		OpenView("Map");
+
+		_pad.buttonEast.Press();
+		EngineLoop.Step();
+		Assert.Null(View.ActiveView);
+		EngineLoop.Run(30);
+		_pad.buttonEast.Press();
+		EngineLoop.Step();
+		Assert.False(pause.Shown);
+	}
+
+	[Fact]
 	public void OpeningAViewTurnsTheEmulatorOnWithOneCloseHelperAndClosingTheLastViewClearsTheFocus()
 	{
 		GamepadMouseEmulator.IsEnabled = false;

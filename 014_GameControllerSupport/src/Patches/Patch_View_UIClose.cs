@@ -101,7 +101,7 @@ namespace GameControllerSupport.Patches
         void Update()
         {
             // Skip if cooldown active
-            if (Time.time - lastClosetime < CLOSE_COOLDOWN)
+            if (Time.unscaledTime - lastClosetime < CLOSE_COOLDOWN)
                 return;
             
             // Only handle in UI mode
@@ -125,7 +125,7 @@ namespace GameControllerSupport.Patches
                         // Only the topmost View closes per press, and the PauseMenu branch below
                         // is reached only when no View is active.
                         viewToClose.Close();
-                        lastClosetime = Time.time;
+                        lastClosetime = Time.unscaledTime;
                     }
                     // Or close PauseMenu if it's shown
                     else if (PauseMenu.Instance != null && PauseMenu.Instance.Shown)
@@ -134,7 +134,7 @@ namespace GameControllerSupport.Patches
                         // The cooldown is stamped only when something actually closed; with
                         // nothing to close, the next press is handled at once.
                         PauseMenu.Hide();
-                        lastClosetime = Time.time;
+                        lastClosetime = Time.unscaledTime;
                     }
                 }
                 catch (Exception ex)
