@@ -210,6 +210,26 @@ public sealed class NavigationTests : IDisposable
 	}
 
 	[Fact]
+	public void TheLootViewGroupReachesTheNextContainerAtPartialTiltAsAtFullTilt()
+	{
+		LootView view = OpenView();
+		var root = new GameObject("Containers");
+		LootViewNavigationGroup group = root.AddComponent<LootViewNavigationGroup>();
+		group.Setup(view);
+		FocusCell e1 = Cell("e1", root.transform, 0f, 0f);
+		group.RegisterToContainer(e1, LootViewNavigationGroup.ContainerType.EquipmentSlots);
+		group.RegisterToContainer(Cell("p1", root.transform, 200f, -100f), LootViewNavigationGroup.ContainerType.PetInventory);
+		group.SetContainerActive(LootViewNavigationGroup.ContainerType.PetInventory, true);
+
+		foreach (float tilt in new[] { 1f, 0.7f })
+		{
+			FocusManager.SetFocus(e1);
+			Push(0f, -tilt);
+		}
+		Assert.Equal(new[] { "+e1", "-e1", "+p1", "-p1", "+e1", "-e1", "+p1" }, _log);
+	}
+
+	[Fact]
 	public void TheVirtualCursorMovesOnTheCanvasHoversClicksAndRightClicksWhatLiesUnderIt()
 	{
 		new GameObject("EventSystem").AddComponent<EventSystem>();

@@ -359,6 +359,7 @@ namespace GameControllerSupport.UI
         private IFocusable FindNearestCrossContainer(IFocusable current, Vector2 direction)
         {
             Vector2 fromPos = current.RectTransform.position;
+            direction = direction.normalized;
             IFocusable bestCandidate = null;
             float bestScore = float.MaxValue;
 
