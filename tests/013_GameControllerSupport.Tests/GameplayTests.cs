@@ -107,6 +107,22 @@ public sealed class GameplayTests : IDisposable
 	}
 
 	[Fact]
+	public void RunAdsAndTheTriggerHeldThroughAViewAreSentAfterItAsOnAFreshPress()
+	{
+		Frame(() =>
+		{
+			_pad.leftStickButton.SetPressed(true);
+			_pad.leftTrigger.SetValue(1f);
+			_pad.rightTrigger.SetValue(1f);
+		});
+		View view = OpenView();
+		Frame();
+		view.Close();
+
+		Assert.Equal(new[] { "SetRunInput(True)", "SetAdsInput(True)", "SetTrigger(True,True,False)" }, Frame());
+	}
+
+	[Fact]
 	public void TheLeftStickPastItsDeadZoneMovesAndHoldingL3RunsOnce()
 	{
 		Assert.Equal(new[] { "SetMoveInput(0.5,0)", "SetRunInput(True)" },

@@ -57,6 +57,7 @@ namespace GameControllerSupport.Gameplay
             inputManager.SetTrigger(false, false, false);
             inputManager.SetRunInput(false);
             inputManager.SetAdsInput(false);
+            wasRunning = wasADS = wasTrigger = false;
         }
         
         public static void ProcessInput()
