@@ -171,6 +171,27 @@ public sealed class GameplayTests : IDisposable
 	}
 
 	[Fact]
+	public void StartClosesAnOpenViewSelectTheMinimapAndStartTogglesThePauseMenuOncePerPress()
+	{
+		OpenView();
+		Frame();
+		Frame(() => _pad.startButton.Press());
+		Assert.Null(View.ActiveView);
+		new GameObject("MiniMap").AddComponent<Duckov.MiniMaps.UI.MiniMapView>().Open();
+		Frame();
+		Frame(() => _pad.selectButton.Press());
+		Assert.Null(View.ActiveView);
+
+		PauseMenu menu = new GameObject("PauseMenu").AddComponent<PauseMenu>();
+		Frame(() => _pad.startButton.Press());
+		Frame();
+		Assert.True(menu.Shown);
+		Frame(() => _pad.startButton.Press());
+		Assert.False(menu.Shown);
+		Assert.Equal(InputMode.Gameplay, GamepadInputManager.CurrentMode);
+	}
+
+	[Fact]
 	public void BumperAndAChargeASkillReleasingAReleasesItReleasingTheBumperCancels()
 	{
 		string[] Skill(Action set) => Frame(set).Where(c => c.Contains("Skill")).ToArray();

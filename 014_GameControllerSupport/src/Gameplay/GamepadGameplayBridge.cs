@@ -5,8 +5,8 @@ using UnityEngine;
 namespace GameControllerSupport.Gameplay
 {
     /// <summary>
-    /// Translates gamepad state into the game's InputManager calls once per ProcessInput call,
-    /// which happens only in Gameplay mode.
+    /// Translates gamepad state into the game's InputManager calls once per ProcessInput call in
+    /// Gameplay mode; Start and Select are handled in UI mode too.
     /// </summary>
     public static class GamepadGameplayBridge
     {
@@ -62,6 +62,7 @@ namespace GameControllerSupport.Gameplay
         
         public static void ProcessInput()
         {
+            ProcessUI();
             if (GamepadInputManager.CurrentMode != InputMode.Gameplay)
                 return;
             
@@ -84,7 +85,6 @@ namespace GameControllerSupport.Gameplay
             ProcessActions(inputManager, character);
             ProcessWeaponSwitch(inputManager);
             ProcessQuickSlots(inputManager);
-            ProcessUI();
             ProcessSkills(inputManager);
             
             GamepadInputManager.UpdateVibration();
