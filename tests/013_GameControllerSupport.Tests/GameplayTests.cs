@@ -107,6 +107,22 @@ public sealed class GameplayTests : IDisposable
 	}
 
 	[Fact]
+	public void RunAdsAndTheTriggerHeldThroughAViewAreSentAfterItAsOnAFreshPress()
+	{
+		Frame(() =>
+		{
+			_pad.leftStickButton.SetPressed(true);
+			_pad.leftTrigger.SetValue(1f);
+			_pad.rightTrigger.SetValue(1f);
+		});
+		View view = OpenView();
+		Frame();
+		view.Close();
+
+		Assert.Equal(new[] { "SetRunInput(True)", "SetAdsInput(True)", "SetTrigger(True,True,False)" }, Frame());
+	}
+
+	[Fact]
 	public void TheLeftStickPastItsDeadZoneMovesAndHoldingL3RunsOnce()
 	{
 		Assert.Equal(new[] { "SetMoveInput(0.5,0)", "SetRunInput(True)" },
@@ -152,6 +168,27 @@ public sealed class GameplayTests : IDisposable
 		Frame(() => _pad.startButton.Press());
 		Assert.True(menu.Shown);
 		Assert.Equal(InputMode.UI, GamepadInputManager.CurrentMode);
+	}
+
+	[Fact]
+	public void StartClosesAnOpenViewSelectTheMinimapAndStartTogglesThePauseMenuOncePerPress()
+	{
+		OpenView();
+		Frame();
+		Frame(() => _pad.startButton.Press());
+		Assert.Null(View.ActiveView);
+		new GameObject("MiniMap").AddComponent<Duckov.MiniMaps.UI.MiniMapView>().Open();
+		Frame();
+		Frame(() => _pad.selectButton.Press());
+		Assert.Null(View.ActiveView);
+
+		PauseMenu menu = new GameObject("PauseMenu").AddComponent<PauseMenu>();
+		Frame(() => _pad.startButton.Press());
+		Frame();
+		Assert.True(menu.Shown);
+		Frame(() => _pad.startButton.Press());
+		Assert.False(menu.Shown);
+		Assert.Equal(InputMode.Gameplay, GamepadInputManager.CurrentMode);
 	}
 
 	[Fact]
