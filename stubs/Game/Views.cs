@@ -182,9 +182,14 @@ public partial class PauseMenu : UIPanel
 		}
 	}
 
+	/// <summary>Hides the menu; a paused game resumes, as with the toggle.</summary>
 	public static void Hide()
 	{
-		if (Instance != null)
+		if (GameManager.Paused)
+		{
+			Toggle();
+		}
+		else if (Instance != null)
 		{
 			Instance.Close();
 		}
