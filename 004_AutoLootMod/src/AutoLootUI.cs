@@ -1176,6 +1176,8 @@ namespace AutoLootMod
                 {
                     if (GUILayout.Button(caliber, GUILayout.Width(80), GUILayout.Height(25)))
                     {
+                        if (config.AmmoCaliberBlacklist == null)
+                            config.AmmoCaliberBlacklist = new List<string>();
                         if (!config.AmmoCaliberBlacklist.Contains(caliber))
                         {
                             config.AmmoCaliberBlacklist.Add(caliber);

@@ -457,7 +457,7 @@ namespace AutoLootMod
                         string caliber = item.Constants.GetString("Caliber", "");
                         
                         // 检查口径是否在黑名单中
-                        if (!string.IsNullOrEmpty(caliber) && config.AmmoCaliberBlacklist.Contains(caliber))
+                        if (!string.IsNullOrEmpty(caliber) && config.AmmoCaliberBlacklist != null && config.AmmoCaliberBlacklist.Contains(caliber))
                             continue;
                         
                         // 检查品质是否达到最低要求
@@ -945,7 +945,7 @@ namespace AutoLootMod
                     {
                         // 检查口径是否在黑名单中
                         string caliber = item.Constants.GetString("Caliber", "");
-                        bool caliberBlacklisted = !string.IsNullOrEmpty(caliber) && config.AmmoCaliberBlacklist.Contains(caliber);
+                        bool caliberBlacklisted = !string.IsNullOrEmpty(caliber) && config.AmmoCaliberBlacklist != null && config.AmmoCaliberBlacklist.Contains(caliber);
                         
                         // 口径不在黑名单中时检查品质
                         if (!caliberBlacklisted && item.Quality >= config.MinAmmoQuality)

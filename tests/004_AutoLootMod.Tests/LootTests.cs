@@ -84,6 +84,7 @@ public class LootTests
 	[InlineData("{'EnableMaxValueLimit':true,'MaxItemValue':100}", "Medical", 202, 0, "", false)]
 	[InlineData("{'AutoPickupValuableItems':false,'AmmoCaliberBlacklist':['9mm']}", "Bullet", 10, 0, "9mm", false)]
 	[InlineData("{'AutoPickupValuableItems':false,'AmmoCaliberBlacklist':['9mm']}", "Bullet", 10, 0, "5.56", true)]
+	[InlineData("{'AutoPickupValuableItems':false,'AmmoCaliberBlacklist':null}", "Bullet", 10, 0, "9mm", true)]
 	[InlineData("{'AutoPickupValuableItems':false,'MinAmmoQuality':3}", "Bullet", 10, 2, "", false)]
 	[InlineData("{'AutoPickupWeapons':true,'MinWeaponValue':100}", "Gun", 198, 0, "", false)]
 	[InlineData("{'AutoPickupWeapons':true,'MinWeaponValue':100}", "Gun", 200, 0, "", true)]

@@ -23,11 +23,11 @@ public class WindowTests
 
 	private static AutoLootConfig Saved(Game game) => JsonConvert.DeserializeObject<AutoLootConfig>(game.Config);
 
-	/// <summary>Starts the game in English with this catalogue and opens the window (drawn from the next frame).</summary>
-	private static Game Open(Func<Item[]> catalogue = null)
+	/// <summary>Starts the game in English with this catalogue and saved config and opens the window (drawn from the next frame).</summary>
+	private static Game Open(Func<Item[]> catalogue = null, string config = null)
 	{
 		LocalizationManager.SetLanguage(SystemLanguage.English);
-		var game = new Game();
+		var game = new Game(config);
 		ItemAssetsCollection.Instance = new ItemAssetsCollection();
 		ItemAssetsCollection.Instance.entries.AddRange((catalogue?.Invoke() ?? new Item[0]).Select(p => new ItemAssetsCollection.Entry { typeID = p.TypeID, prefab = p }));
 		game.Press(KeyCode.F11);
@@ -153,6 +153,16 @@ public class WindowTests
 		Assert.False(saved.AutoStoreKeysInKeyring);
 		Assert.Equal(new[] { "9mm" }, saved.AmmoCaliberBlacklist);
 		Assert.Equal(new[] { "Gem" }, saved.CustomPickupTags);
+	}
+
+	[Fact]
+	public void AScannedCaliberIsBlacklistedWhenTheSavedConfigHasNoCaliberList()
+	{
+		var game = Open(() => new[] { Prefab(104, "9mm round", 5, "Bullet", "9mm") }, "{\"AmmoCaliberBlacklist\":null}");
+		Click("Advanced Settings");
+		Click("9mm");
+		Click("Save Config");
+		Assert.Equal(new[] { "9mm" }, Saved(game).AmmoCaliberBlacklist);
 	}
 
 	[Fact]
