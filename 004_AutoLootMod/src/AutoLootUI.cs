@@ -286,6 +286,15 @@ namespace AutoLootMod
         }
 
         /// <summary>
+        /// The game's static language event keeps the localizer alive, so its finalizer never runs;
+        /// the subscription is released when the window is destroyed.
+        /// </summary>
+        private void OnDestroy()
+        {
+            loc?.UnsubscribeFromLanguageChanges();
+        }
+
+        /// <summary>
         /// Key capture runs before any drawing, so the key press is consumed before text fields or
         /// buttons can react to it.
         /// </summary>
@@ -403,23 +412,25 @@ namespace AutoLootMod
                     Quaternion.identity,
                     new Vector3(scale, scale, 1)
                 );
-                DrawConfirmDialog();
+                DrawConfirmDialog(scale);
                 GUI.matrix = originalMatrix;
             }
         }
 
         /// <summary>
-        /// A full-screen box dims the background, and the dialog is centred at 400 by 150. Screen
-        /// size is used while the matrix is scaled, so the box and the centre are both multiplied
-        /// by the scale.
+        /// A full-screen box dims the background, and the dialog is centred at 400 by 150. The
+        /// matrix is scaled while they are drawn, so the screen size is divided by the scale to
+        /// keep the box on the screen and the dialog at its centre.
         /// </summary>
-        private void DrawConfirmDialog()
+        private void DrawConfirmDialog(float scale)
         {
+            float screenWidth = Screen.width / scale, screenHeight = Screen.height / scale;
+
             // 遮罩背景
-            GUI.Box(new Rect(0, 0, Screen.width, Screen.height), "", GUI.skin.box);
+            GUI.Box(new Rect(0, 0, screenWidth, screenHeight), "", GUI.skin.box);
 
             // 确认对话框窗口
-            Rect dialogRect = new Rect(Screen.width / 2 - 200, Screen.height / 2 - 75, 400, 150);
+            Rect dialogRect = new Rect(screenWidth / 2 - 200, screenHeight / 2 - 75, 400, 150);
             GUI.Window(12346, dialogRect, (id) =>
             {
                 GUILayout.BeginVertical();

@@ -86,9 +86,9 @@ namespace AutoLootMod
         /// <summary>
         /// 取消订阅游戏语言变化事件
         /// </summary>
-        private void UnsubscribeFromLanguageChanges()
+        internal void UnsubscribeFromLanguageChanges()
         {
-            // This runs from the finalizer, so every failure is swallowed. An exception thrown
+            // This also runs from the finalizer, so every failure is swallowed. An exception thrown
             // there would otherwise escape on the finalizer thread.
             try
             {
