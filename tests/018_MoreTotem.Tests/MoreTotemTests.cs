@@ -132,6 +132,21 @@ public class MoreTotemTests : IDisposable
 		Assert.Single(_logs, l => l == "[MoreTotem] Ensure reached from StorageLike.Inventory");
 	}
 
+	/// <summary>Storage-like types whose add methods have no body, loaded with this assembly.</summary>
+	public interface IGemStorage { void AddItem(Item item); }
+
+	public abstract class GemLocker { public abstract void Put(Item item); }
+
+	[Fact]
+	public void StorageMethodsWithoutABodyArePassedOverAndTheStoragePatchStillApplies()
+	{
+		PlayerPrefs.SetInt(GemsKey(5), 2);
+		Activate();
+		Item item = MakeItem(5, "gem");
+		new GameObject("Stash").AddComponent<Inventory>().AddItem(item);
+		Assert.Equal(new[] { "gem", "gem1" }, Keys(item));
+	}
+
 	[Fact]
 	public void AnItemIsEnsuredOnceUntilTheServiceChangesItsSlots()
 	{

@@ -57,6 +57,8 @@ namespace MoreTotem.Patches
                             // Excludes operators and accessors as well as setters named by the
                             // previous check.
                             if (m.IsSpecialName) continue;
+                            // Abstract and interface methods have no body to patch.
+                            if (m.IsAbstract) continue;
 
                             result.Add(m);
                         }
