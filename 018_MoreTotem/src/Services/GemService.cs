@@ -50,17 +50,17 @@ namespace MoreTotem.Services
                     var key = GemPrefs.BuildKey(col);
                     if (!string.IsNullOrEmpty(key) && GemPrefs.TryLoad(key, out var savedGems))
                     {
-                        if (currentCount < savedGems)
+                        // EnsureSlots returns 0 when no template is found to grow from.
+                        if (currentCount < savedGems && EnsureSlots(col, _isGemSlot, savedGems) > 0)
                         {
-                            EnsureSlots(col, _isGemSlot, savedGems);
                             _trySetOwnerGemCount(col, savedGems);
                             applied++;
                             if (applied >= maxPerPass) break;
                         }
                         else
                         {
-                            // The current count is at or above the saved one, so the owner gets
-                            // the actual count and extra slots are kept.
+                            // The current count is at or above the saved one, or could not grow, so
+                            // the owner gets the actual count and extra slots are kept.
                             _trySetOwnerGemCount(col, currentCount);
                         }
                     }
@@ -81,6 +81,8 @@ namespace MoreTotem.Services
             // Clamped at zero: 2 slots with delta -5 gives 0.
             var desired = Math.Max(0, currentCount + delta);
             int added = EnsureSlots(target, _isGemSlot, desired);
+            // No template to grow from: nothing changed, so nothing is saved or reported.
+            if (added == 0 && desired != currentCount) return 0;
 
             var key = GemPrefs.BuildKey(target);
             if (!string.IsNullOrEmpty(key))

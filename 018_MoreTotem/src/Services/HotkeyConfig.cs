@@ -62,7 +62,8 @@ namespace MoreTotem.Services
                 }
                 catch { }
             }
-            pressed = Normalize(pressed);
+            // Nothing held gives an empty capture, not Normalize's default.
+            if (pressed.Count > 0) pressed = Normalize(pressed);
             // Truncation happens after Normalize, so the non-modifier key comes first and is kept.
             if (pressed.Count > maxCount) pressed = pressed.Take(maxCount).ToList();
             return pressed;
