@@ -206,7 +206,8 @@ public sealed class NavigationTests : IDisposable
 		Push(-1f, 0f);
 		Push(0f, -1f);
 		Push(1f, 0f);
-		Assert.Equal(new[] { "-l1", "+c2", "-c2", "+c1", "-c1", "+e1", "-e1", "+e2", "-e2", "+c1" }, _log);
+		Press(_pad.rightShoulder);
+		Assert.Equal(new[] { "-l1", "+c2", "-c2", "+c1", "-c1", "+e1", "-e1", "+e2", "-e2", "+c1", "-c1", "+l1" }, _log);
 	}
 
 	[Fact]

@@ -51,14 +51,8 @@ namespace GameControllerSupport.UI
         {
             get
             {
-                // 返回第一个容器中第一个可聚焦元素
-                if (containers.Count > 0 && containers[0].Focusables.Count > 0)
-                {
-                    // Only the first container is consulted, so when the equipment slots have
-                    // nothing focusable this returns null even if another container has elements.
-                    return containers[0].Focusables.FirstOrDefault(f => f.CanBeFocused);
-                }
-                return null;
+                // 返回第一个有可聚焦元素的激活容器中的第一个可聚焦元素
+                return containers.Where(c => c.IsActive).SelectMany(c => c.Focusables).FirstOrDefault(f => f.CanBeFocused);
             }
         }
 
@@ -113,10 +107,11 @@ namespace GameControllerSupport.UI
             if (current == null)
                 return DefaultFocusable;
 
-            // 1. 确定当前元素所在的容器
-            Container currentContainer = FindContainerForFocusable(current);
+            // 1. 确定当前元素所在的容器（记下它，Tab切换从这里继续）
+            currentContainer = FindContainerForFocusable(current);
             if (currentContainer != null)
             {
+                currentContainerIndex = containers.IndexOf(currentContainer);
                 // 2. 在当前容器内查找最近元素
                 Vector2 fromPos = current.RectTransform.position;
                 IFocusable nextInContainer = FindNearestInContainer(currentContainer, fromPos, direction);
@@ -131,7 +126,14 @@ namespace GameControllerSupport.UI
 
             // 3. 跨容器导航（当前容器没有找到，或已经在容器边缘）
             // 搜索其他容器
-            return FindNearestCrossContainer(current, direction);
+            IFocusable nextCross = FindNearestCrossContainer(current, direction);
+            if (nextCross != null)
+            {
+                // 焦点进入另一个容器，Tab切换从那个容器继续
+                currentContainer = FindContainerForFocusable(nextCross);
+                currentContainerIndex = containers.IndexOf(currentContainer);
+            }
+            return nextCross;
         }
 
         /// <summary>
