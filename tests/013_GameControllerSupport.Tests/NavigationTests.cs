@@ -275,6 +275,30 @@ public sealed class NavigationTests : IDisposable
 	}
 
 	[Fact]
+	public void TheVirtualCursorUsesAnEventSystemThatComesLaterAndClicksAButtonOnAnotherCanvasThroughItsLabel()
+	{
+		VirtualCursor cursor = VirtualCursor.Instance;
+		new GameObject("EventSystem").AddComponent<EventSystem>();
+		Canvas menu = new GameObject("Menu").AddComponent<Canvas>();
+		menu.renderMode = RenderMode.ScreenSpaceOverlay;
+		menu.gameObject.AddComponent<GraphicRaycaster>();
+		var button = new GameObject("Button");
+		button.AddComponent<Image>();
+		button.transform.SetParent(menu.transform, false);
+		PointerProbe probe = button.AddComponent<PointerProbe>();
+		var label = new GameObject("Label");
+		label.AddComponent<Image>();
+		label.transform.SetParent(button.transform, false);
+
+		OpenView();
+		cursor.Show();
+		EngineLoop.Step(Dt);
+		Assert.Same(label, cursor.GetHoveredObject());
+		Press(_pad.buttonSouth);
+		Assert.Equal(new[] { "enter", "down", "click", "up" }, probe.Log);
+	}
+
+	[Fact]
 	public void LeftCtrlShiftFExportsTheCatalogueFoodsToTextAndJsonAndPopsTheCount()
 	{
 		string data = Path.Combine(Path.GetTempPath(), "gcs-" + Guid.NewGuid().ToString("N"));

@@ -36,9 +36,9 @@ namespace GameControllerSupport.UI
         // 静态方法创建单例
         private static void CreateInstance()
         {
-            // The cursor joins the first Canvas found, and a dedicated overlay canvas is created
-            // only when the scene has none at all.
-            Canvas canvas = FindObjectOfType<Canvas>();
+            // The cursor always sits on its own overlay canvas, a root object that survives scene
+            // loads; a scene canvas would be unloaded with its scene and take the cursor along.
+            Canvas canvas = GameObject.Find("GamepadUI_Canvas")?.GetComponent<Canvas>();
             if (canvas == null)
             {
                 // 创建Canvas用于光标
@@ -57,8 +57,6 @@ namespace GameControllerSupport.UI
             // AddComponent runs Awake at once, which also sets _instance; the assignment here
             // repeats it.
             _instance = cursorGO.AddComponent<VirtualCursor>();
-            // The cursor outlives scene loads, but when it sits under a scene canvas that canvas
-            // is unloaded with the scene.
             DontDestroyOnLoad(cursorGO);
             Debug.Log("[VirtualCursor] Instance created");
         }
@@ -159,8 +157,7 @@ namespace GameControllerSupport.UI
             // 获取EventSystem相关组件
             parentCanvas = GetComponentInParent<Canvas>();
             graphicRaycaster = parentCanvas?.GetComponent<GraphicRaycaster>();
-            // EventSystem.current is read once; if it is null at this moment, hover and clicks
-            // stay disabled for the cursor's whole life.
+            // EventSystem.current is read again before each raycast, as a scene load can replace it.
             eventSystem = EventSystem.current;
 
             // 创建PointerEventData
@@ -275,8 +272,6 @@ namespace GameControllerSupport.UI
             if (!isActive)
                 return;
 
-            // The flash starts before the click is sent, so it captures the hover colour as it was
-            // before any handler ran.
             StartCoroutine(ClickFeedback());
             SimulateClick();
             OnClick?.Invoke(lastHoveredObject);
@@ -298,8 +293,7 @@ namespace GameControllerSupport.UI
         /// </summary>
         private void UpdateHover()
         {
-            // The hover is found by a raycast on the cursor's own canvas only, so elements on
-            // other canvases are never hit.
+            // The hover is found by a raycast through the event system, over every canvas.
             GameObject hoveredObject = RaycastUI();
 
             // 检查悬停对象是否变化
@@ -308,13 +302,13 @@ namespace GameControllerSupport.UI
                 // 退出旧对象
                 if (lastHoveredObject != null)
                 {
-                    ExecuteEvents.Execute(lastHoveredObject, pointerEventData, ExecuteEvents.pointerExitHandler);
+                    ExecuteEvents.ExecuteHierarchy(lastHoveredObject, pointerEventData, ExecuteEvents.pointerExitHandler);
                 }
 
                 // 进入新对象
                 if (hoveredObject != null)
                 {
-                    ExecuteEvents.Execute(hoveredObject, pointerEventData, ExecuteEvents.pointerEnterHandler);
+                    ExecuteEvents.ExecuteHierarchy(hoveredObject, pointerEventData, ExecuteEvents.pointerEnterHandler);
 
                     // 更新光标颜色
                     cursorImage.color = hoverColor;
@@ -335,7 +329,13 @@ namespace GameControllerSupport.UI
         /// </summary>
         private GameObject RaycastUI()
         {
-            if (graphicRaycaster == null || eventSystem == null)
+            // 场景加载可能替换EventSystem，或光标唤醒时还没有EventSystem
+            if (eventSystem != EventSystem.current)
+            {
+                eventSystem = EventSystem.current;
+                pointerEventData = new PointerEventData(eventSystem);
+            }
+            if (eventSystem == null)
                 return null;
 
             // 设置PointerEventData位置
@@ -346,7 +346,7 @@ namespace GameControllerSupport.UI
 
             // 执行射线检测
             var results = new System.Collections.Generic.List<RaycastResult>();
-            graphicRaycaster.Raycast(pointerEventData, results);
+            eventSystem.RaycastAll(pointerEventData, results);
 
             // 返回最顶层的可交互对象
             foreach (var result in results)
@@ -375,11 +375,11 @@ namespace GameControllerSupport.UI
             // it already held.
             pointerEventData.pointerPressRaycast = pointerEventData.pointerCurrentRaycast;
 
-            // Down, click, up are sent in one frame to the hovered object itself, not to a parent
-            // handler.
-            ExecuteEvents.Execute(lastHoveredObject, pointerEventData, ExecuteEvents.pointerDownHandler);
-            ExecuteEvents.Execute(lastHoveredObject, pointerEventData, ExecuteEvents.pointerClickHandler);
-            ExecuteEvents.Execute(lastHoveredObject, pointerEventData, ExecuteEvents.pointerUpHandler);
+            // Down, click, up are sent in one frame to the hovered object or the nearest parent
+            // that handles them, as a label child passes a click on to its button.
+            ExecuteEvents.ExecuteHierarchy(lastHoveredObject, pointerEventData, ExecuteEvents.pointerDownHandler);
+            ExecuteEvents.ExecuteHierarchy(lastHoveredObject, pointerEventData, ExecuteEvents.pointerClickHandler);
+            ExecuteEvents.ExecuteHierarchy(lastHoveredObject, pointerEventData, ExecuteEvents.pointerUpHandler);
 
             Debug.Log($"[VirtualCursor] Clicked: {lastHoveredObject.name}");
         }
@@ -391,7 +391,7 @@ namespace GameControllerSupport.UI
         {
             if (lastHoveredObject != null)
             {
-                ExecuteEvents.Execute(lastHoveredObject, pointerEventData, ExecuteEvents.pointerExitHandler);
+                ExecuteEvents.ExecuteHierarchy(lastHoveredObject, pointerEventData, ExecuteEvents.pointerExitHandler);
                 lastHoveredObject = null;
                 cursorImage.color = normalColor;
             }
@@ -425,12 +425,11 @@ namespace GameControllerSupport.UI
         /// </summary>
         private IEnumerator ClickFeedback()
         {
-            Color originalColor = cursorImage.color;
             cursorImage.color = clickColor;
-            // Clicks within 0.1 s overlap, and the second one can save the click colour as the
-            // colour to restore.
             yield return new WaitForSeconds(0.1f);
-            cursorImage.color = originalColor;
+            // The colour goes back to what the hover state shows now, so overlapping clicks never
+            // restore the click colour.
+            cursorImage.color = lastHoveredObject != null ? hoverColor : normalColor;
         }
     }
 }
