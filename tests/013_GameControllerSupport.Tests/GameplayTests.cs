@@ -207,6 +207,7 @@ public sealed class GameplayTests : IDisposable
 		Assert.Equal(new[] { "ReleaseItemSkill()" }, Skill(() => _pad.buttonSouth.SetPressed(false)));
 		Assert.Equal(new[] { "StartItemSkillAim()" }, Skill(() => _pad.buttonSouth.SetPressed(true)));
 		Assert.Equal(new[] { "CancleSkill()" }, Skill(() => _pad.rightShoulder.SetPressed(false)));
+		Assert.DoesNotContain("Dash()", _input.Calls);
 	}
 
 	[Fact]
@@ -273,6 +274,15 @@ public sealed class GameplayTests : IDisposable
 		GamepadAimController.ResetAim();
 		EngineLoop.Step(0.1f); // 30° down from 2 m up: the ray meets the ground 4 m on
 		Near(new Vector3(0f, 0.5f, 3.4641f), GamepadAimController.GetAimPoint(_player, new Vector2(0f, -1f)));
+
+		GamepadAimController.ResetAim();
+		Vector3 point = Vector3.zero;
+		for (int i = 0; i < 8; i++)
+		{
+			EngineLoop.Step(0.1f); // 240° of stick up in all: the aim stops 1° short of straight up, still facing forward
+			point = GamepadAimController.GetAimPoint(_player, new Vector2(0f, 1f));
+		}
+		Near(new Vector3(0f, 50f * MathF.Cos(MathF.PI / 180f), 50f * MathF.Sin(MathF.PI / 180f)), point);
 	}
 
 	[Fact]

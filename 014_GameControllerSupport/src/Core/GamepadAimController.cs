@@ -217,6 +217,7 @@ public static class GamepadAimController
         float maxRadius = Screen.height / 2f * CircularAimRadiusMultiplier;
         
         // 首次初始化虚拟光标偏移
+        Vector2 resyncCorrection = Vector2.zero;
         if (!virtualCursorInitialized)
         {
             Vector2 screenCenter = new Vector2(Screen.width / 2f, Screen.height / 2f);
@@ -227,8 +228,9 @@ public static class GamepadAimController
             if (offsetFromCenter.magnitude > maxRadius)
             {
                 // A resync that starts outside the circle is pulled onto its edge along the same
-                // direction.
+                // direction, and the real aim is moved there with it.
                 offsetFromCenter = offsetFromCenter.normalized * maxRadius;
+                resyncCorrection = offsetFromCenter - (currentAimScreenPos - screenCenter);
                 Debug.Log($"[GamepadAimController] Aim position outside circle, clamped. Original offset: {currentAimScreenPos - screenCenter}, Clamped: {offsetFromCenter}");
             }
             
@@ -261,7 +263,7 @@ public static class GamepadAimController
         // 保存新的虚拟光标偏移（基于当前瞄准点应用了圆形限制后的位置）
         virtualCursorOffset = newVirtualOffset;
         
-        return actualDelta;
+        return actualDelta + resyncCorrection;
     }
 
     /// <summary>
@@ -280,6 +282,8 @@ public static class GamepadAimController
         // 更新瞄准角度
         Vector2 aimDelta = processedInput * sensitivity * Time.deltaTime;
         currentAimAngle += aimDelta;
+        // 俯仰角限制在垂直以内，否则越过垂直后瞄准方向会翻到身后
+        currentAimAngle.y = Mathf.Clamp(currentAimAngle.y, -89f, 89f);
         
         // 构建瞄准点
         Vector3 characterPos = character.transform.position;

@@ -133,7 +133,8 @@ namespace GameControllerSupport.Gameplay
         
         private static void ProcessActions(InputManager inputManager, CharacterMainControl character)
         {
-            if (GamepadInputManager.ButtonSouthPressed)
+            // With a bumper held, A belongs to the skill handlers, not to dash.
+            if (GamepadInputManager.ButtonSouthPressed && !GamepadInputManager.LeftBumper && !GamepadInputManager.RightBumper)
             {
                 inputManager.Dash();
             }
