@@ -197,7 +197,7 @@ public sealed class MenuTests : IDisposable
 		Assert.Equal(new[]
 		{
 			"Slot.Down Left", "Slot.BeginDrag Slot", "Slot.Drag", "Slot.Drag", "Slot.EndDrag",
-			"Target.Drop Slot", "Target.EndDrag", "Target.Up Left", "Slot.Up Left",
+			"Target.Drop Slot", "Slot.Up Left",
 		}, Rec.Events);
 	}
 

@@ -387,30 +387,8 @@ namespace GameControllerSupport.UI
                         {
                             Debug.Log($"[GamepadMouseEmulator] Drop on (hierarchy): {dropHandler.name}, used={dropData.used}");
                         }
-                        
-                        // 再触发目标的 IEndDragHandler
-                        GameObject endDragHandler = ExecuteEvents.ExecuteHierarchy(dropTarget, dropData, ExecuteEvents.endDragHandler);
-                        if (endDragHandler == null)
-                        {
-                            endDragHandler = FindHandlerInHierarchy<IEndDragHandler>(dropTarget);
-                            if (endDragHandler != null)
-                            {
-                                ExecuteEvents.Execute(endDragHandler, dropData, ExecuteEvents.endDragHandler);
-                            }
-                        }
-                        Debug.Log($"[GamepadMouseEmulator] EndDrag on target: {dropTarget.name}");
-                        
-                        // 发送 PointerUp 到目标
-                        GameObject pointerUpHandler = ExecuteEvents.ExecuteHierarchy(dropTarget, dropData, ExecuteEvents.pointerUpHandler);
-                        if (pointerUpHandler == null)
-                        {
-                            pointerUpHandler = FindHandlerInHierarchy<IPointerUpHandler>(dropTarget);
-                            if (pointerUpHandler != null)
-                            {
-                                ExecuteEvents.Execute(pointerUpHandler, dropData, ExecuteEvents.pointerUpHandler);
-                            }
-                        }
-                        Debug.Log($"[GamepadMouseEmulator] PointerUp on target: {dropTarget.name}");
+                        // EndDrag and PointerUp go only to the source, as with a real mouse; the
+                        // target never began a drag or a press.
                     }
                     else
                     {
