@@ -47,6 +47,7 @@ namespace GameControllerSupport
                 // Deinit does nothing.
                 _harmony?.UnpatchSelf();
                 _harmony = null;
+                GamepadInputManager.Shutdown();
 
                 Log("Game Controller Support Mod unloaded");
             }

@@ -80,6 +80,15 @@ public static class GamepadInputManager
     }
     
     /// <summary>
+    /// 卸载时取消全局设备监听，再次Initialize时重新订阅
+    /// </summary>
+    public static void Shutdown()
+    {
+        InputSystem.onDeviceChange -= OnDeviceChange;
+        isInitialized = false;
+    }
+    
+    /// <summary>
     /// 设备变化处理
     /// </summary>
     private static void OnDeviceChange(InputDevice device, InputDeviceChange change)

@@ -255,8 +255,9 @@ namespace GameControllerSupportCore.Tools
             }
             catch (System.Exception ex)
             {
-                // A save failure is only logged, so the caller still reports a successful export.
+                // The failure is logged and passed on, so the caller reports a failed export.
                 Debug.LogError($"[ItemDatabaseAnalyzer] 保存文件失败: {ex.Message}");
+                throw;
             }
         }
     }
