@@ -206,7 +206,8 @@ public sealed class NavigationTests : IDisposable
 		Push(-1f, 0f);
 		Push(0f, -1f);
 		Push(1f, 0f);
-		Assert.Equal(new[] { "-l1", "+c2", "-c2", "+c1", "-c1", "+e1", "-e1", "+e2", "-e2", "+c1" }, _log);
+		Press(_pad.rightShoulder);
+		Assert.Equal(new[] { "-l1", "+c2", "-c2", "+c1", "-c1", "+e1", "-e1", "+e2", "-e2", "+c1", "-c1", "+l1" }, _log);
 	}
 
 	[Fact]
@@ -271,6 +272,30 @@ public sealed class NavigationTests : IDisposable
 		Assert.Equal(new Vector2(-960f, 0f), cursor.CursorPosition);
 		Assert.Null(cursor.GetHoveredObject());
 		Assert.Equal(new[] { "enter", "down", "click", "up", "exit" }, probe.Log);
+	}
+
+	[Fact]
+	public void TheVirtualCursorUsesAnEventSystemThatComesLaterAndClicksAButtonOnAnotherCanvasThroughItsLabel()
+	{
+		VirtualCursor cursor = VirtualCursor.Instance;
+		new GameObject("EventSystem").AddComponent<EventSystem>();
+		Canvas menu = new GameObject("Menu").AddComponent<Canvas>();
+		menu.renderMode = RenderMode.ScreenSpaceOverlay;
+		menu.gameObject.AddComponent<GraphicRaycaster>();
+		var button = new GameObject("Button");
+		button.AddComponent<Image>();
+		button.transform.SetParent(menu.transform, false);
+		PointerProbe probe = button.AddComponent<PointerProbe>();
+		var label = new GameObject("Label");
+		label.AddComponent<Image>();
+		label.transform.SetParent(button.transform, false);
+
+		OpenView();
+		cursor.Show();
+		EngineLoop.Step(Dt);
+		Assert.Same(label, cursor.GetHoveredObject());
+		Press(_pad.buttonSouth);
+		Assert.Equal(new[] { "enter", "down", "click", "up" }, probe.Log);
 	}
 
 	[Fact]
