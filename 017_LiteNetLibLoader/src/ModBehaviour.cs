@@ -44,8 +44,9 @@ namespace LiteNetLibLoader
                     Shader.SetGlobalFloat("CameraModeOn",1f);
                 }else
                 {
-                    Shader.SetGlobalFloat("CameraModeOn",1f);
+                    Shader.SetGlobalFloat("CameraModeOn",0f);
                 }
+                sper=!sper;
             }
         }
 

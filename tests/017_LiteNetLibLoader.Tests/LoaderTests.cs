@@ -52,7 +52,7 @@ public class LoaderTests : IDisposable
 	}
 
 	[Fact]
-	public void F3TurnsTheCameraModeOn()
+	public void F3TurnsTheCameraModeOnAndASecondF3TurnsItOff()
 	{
 		var control = new GameObject("CameraModeControl");
 		control.transform.SetParent(new GameObject("CameraMode").transform);
@@ -62,6 +62,10 @@ public class LoaderTests : IDisposable
 		EngineLoop.Step();
 		Assert.True(control.activeSelf);
 		Assert.Equal(1f, Shader.GetGlobalFloat("CameraModeOn"));
+		Input.PressKey(KeyCode.F3);
+		EngineLoop.Step();
+		Assert.False(control.activeSelf);
+		Assert.Equal(0f, Shader.GetGlobalFloat("CameraModeOn"));
 	}
 
 	[Fact]
