@@ -18,7 +18,7 @@ namespace Zafkiel
 
         private IEnumerator SetupWhenLocalizationReady()
         {
-            // I18nManager follows the game's language only if the game's localisation is up when
+            // I18nManager starts in the game's language only if the game's localisation is up when
             // it is first created, and QuestTracker creates it as soon as it is added.
             yield return new WaitUntil(() => LocalizationManager.Initialized);
             _ = I18nManager.Instance;

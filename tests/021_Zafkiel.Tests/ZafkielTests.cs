@@ -286,4 +286,15 @@ public class ZafkielTests
 		LocalizationManager.SetLanguage(SystemLanguage.Chinese);
 		Assert.Equal("zh-cn", I18nManager.Instance.CurrentLanguage);
 	}
+
+	[Fact]
+	public void LanguageManagerMadeBeforeLocalisationFollowsTheLanguageTheGameSetsLater()
+	{
+		typeof(I18nManager).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+		LocalizationManager.Initialized = false;
+		Assert.Equal("en", I18nManager.Instance.CurrentLanguage);
+		LocalizationManager.Initialized = true;
+		LocalizationManager.SetLanguage(SystemLanguage.Chinese);
+		Assert.Equal("zh-cn", I18nManager.Instance.CurrentLanguage);
+	}
 }

@@ -40,17 +40,17 @@ namespace Zafkiel.Utils
         private I18nManager()
         {
             LoadAllLanguages();
-            // This branch starts in the game's current language and follows later changes. The
-            // other branch sets English and attaches no handler.
+            // This branch starts in the game's current language; the other starts in English.
+            // Both follow later changes.
             if (LocalizationManager.Initialized)
             {
                 TrySetCurrentLang(LocalizationManager.CurrentLanguage);
-                LocalizationManager.OnSetLanguage += TrySetCurrentLang;
             }
             else
             {
                 SetLanguage("en");
             }
+            LocalizationManager.OnSetLanguage += TrySetCurrentLang;
         }
 
         private void TrySetCurrentLang(SystemLanguage lang)
