@@ -123,16 +123,18 @@ namespace Zafkiel.Features
             if (_questCanvas != null) return;
 
             // 创建主Canvas
-            var existingCanvas = GameObject.Find("Fenroza.QuestTrack.Canvas");
+            // Inactive canvases are included, since the canvas is hidden by default.
+            var existingCanvas = FindObjectsOfType<Canvas>(true).FirstOrDefault(c => c.name == "Fenroza.QuestTrack.Canvas")?.gameObject;
             // The canvas survives scene loads, so a new tracker instance adopts the one already in
             // the scene instead of stacking a second copy.
             if (existingCanvas != null)
             {
                 _questCanvas = existingCanvas.GetComponent<Canvas>();
                 _questPanel = _questCanvas.transform.Find("Fenroza.QuestTrack.Panel")?.GetComponent<RectTransform>();
-                // On reuse, the QuestTextMeasurer child is inactive and GetComponentInChildren
-                // skips inactive objects by default, so this finds the visible text.
-                _questText = _questCanvas.GetComponentInChildren<TextMeshProUGUI>();
+                // The panel is the canvas's first child and the QuestTextMeasurer comes after it,
+                // so the first text found, inactive ones included, is the shown text.
+                _questText = _questCanvas.GetComponentInChildren<TextMeshProUGUI>(true);
+                _measurerText = _questCanvas.transform.Find("QuestTextMeasurer")?.GetComponent<TextMeshProUGUI>();
 
                 Debug.Log("[FenrozaMod] Reusing existing Quest UI");
             }
