@@ -394,19 +394,18 @@ namespace AutoEatAndDrink
                         if (line.StartsWith("EnergyThreshold=", StringComparison.OrdinalIgnoreCase))
                         {
                             // Split('=')[1] takes only the text between the first and second '='.
-                            // If TryParse fails, the out parameter overwrites the threshold with
-                            // 0.
-                            float.TryParse(line.Split('=')[1], NumberStyles.Float, CultureInfo.InvariantCulture, out EnergyThreshold);
+                            // If TryParse fails, the threshold keeps its current value.
+                            if (float.TryParse(line.Split('=')[1], NumberStyles.Float, CultureInfo.InvariantCulture, out float energy)) EnergyThreshold = energy;
                         }
 
                         if (line.StartsWith("ThirstThreshold=", StringComparison.OrdinalIgnoreCase))
                         {
-                            float.TryParse(line.Split('=')[1], NumberStyles.Float, CultureInfo.InvariantCulture, out ThirstThreshold);
+                            if (float.TryParse(line.Split('=')[1], NumberStyles.Float, CultureInfo.InvariantCulture, out float thirst)) ThirstThreshold = thirst;
                         }
 
                         if (line.StartsWith("MaxItemValue=", StringComparison.OrdinalIgnoreCase))
                         {
-                            float.TryParse(line.Split('=')[1], NumberStyles.Float, CultureInfo.InvariantCulture, out MaxItemValue);
+                            if (float.TryParse(line.Split('=')[1], NumberStyles.Float, CultureInfo.InvariantCulture, out float maxValue)) MaxItemValue = maxValue;
                         }
                     }
 
