@@ -10,10 +10,11 @@ public class DictionaryFileHandler(string filePath)
     public void SaveDictionary<TKey, TValue>(Dictionary<TKey, TValue> dictionary)
     {
         using StreamWriter writer = new StreamWriter(_filePath);
-        // Keys and values are written with ToString, and the file is overwritten, not appended.
+        // Keys and values are written in the invariant culture, as LoadDictionary reads them, and
+        // the file is overwritten, not appended.
         foreach (KeyValuePair<TKey, TValue> kvp in dictionary)
         {
-            writer.WriteLine($"{kvp.Key}={kvp.Value}");
+            writer.WriteLine(System.FormattableString.Invariant($"{kvp.Key}={kvp.Value}"));
         }
     }
 
@@ -37,10 +38,10 @@ public class DictionaryFileHandler(string filePath)
             string[] parts = line.Split(new[] { '=' }, 2);
             if (parts.Length == 2)
             {
-                // ChangeType uses the current culture, so "1.5" may fail to parse as float where
-                // the decimal separator is a comma; a failed conversion throws.
-                TKey key = (TKey)System.Convert.ChangeType(parts[0], typeof(TKey));
-                TValue value = (TValue)System.Convert.ChangeType(parts[1], typeof(TValue));
+                // ChangeType uses the invariant culture, so "1.5" parses as float whatever the
+                // system's decimal separator; a failed conversion throws.
+                TKey key = (TKey)System.Convert.ChangeType(parts[0], typeof(TKey), System.Globalization.CultureInfo.InvariantCulture);
+                TValue value = (TValue)System.Convert.ChangeType(parts[1], typeof(TValue), System.Globalization.CultureInfo.InvariantCulture);
                 // Indexer assignment means a repeated key keeps its last value instead of
                 // throwing.
                 dictionary[key] = value;
