@@ -43,7 +43,7 @@ namespace NoInspectTime
             needInspectField = typeof(InteractableLootbox).GetField("inspectTimer", BindingFlags.Instance | BindingFlags.NonPublic);
         }
 
-        public void Destroy()
+        public void OnDestroy()
         {
             // These events are static and keep this instance referenced until removed.
             InteractableLootbox.OnStartLoot -= OnLootStart;
