@@ -509,6 +509,7 @@ namespace VanillaStorageExtend
         /// </summary>
         public void CreateCustomItem(ItemConfig config)
         {
+            GameObject clonedGO = null;
             try
             {
                 // 1. 获取原始物品
@@ -520,7 +521,7 @@ namespace VanillaStorageExtend
                 }
 
                 // 2. 克隆物品
-                GameObject clonedGO = UnityEngine.Object.Instantiate(
+                clonedGO = UnityEngine.Object.Instantiate(
                     originalItem.gameObject
                 );
                 clonedGO.name = $"ClonedItem_{config.NewItemId}";
@@ -551,6 +552,8 @@ namespace VanillaStorageExtend
             catch (Exception e)
             {
                 Debug.LogError($"[VanillaStorageExtend] 初始化出错: {e}");
+                // A failed item must not leave its persistent clone behind.
+                if (clonedGO != null) UnityEngine.Object.Destroy(clonedGO);
             }
         }
 
