@@ -82,7 +82,7 @@ namespace AutoEatAndDrink
 
                 ItemStatsSystem.Item bestFood = null;
                 float bestScore = float.NegativeInfinity;
-                float hpGain = 0f, waterGain = 0f;
+                float energyGain = 0f, waterGain = 0f;
 
                 // The water reading and threshold are read once before the loop, so every item is
                 // scored against the same state.
@@ -136,7 +136,7 @@ namespace AutoEatAndDrink
                         bestScore = score;
                         bestFood = item;
 
-                        hpGain = eat;
+                        energyGain = eat;
                         waterGain = drink;
                     }
 
@@ -147,7 +147,7 @@ namespace AutoEatAndDrink
 
                 // 应用
                 player.CurrentEnergy = Mathf.Clamp(
-                    player.CurrentEnergy + hpGain,
+                    player.CurrentEnergy + energyGain,
                     0f,
                     player.MaxEnergy);
 
@@ -169,7 +169,7 @@ namespace AutoEatAndDrink
                 // =============================
                 // 显示
                 // =============================
-                string energyText = hpGain.ToString(
+                string energyText = energyGain.ToString(
                     "+0;-0;0",
                     CultureInfo.InvariantCulture);
 
@@ -184,7 +184,7 @@ namespace AutoEatAndDrink
                 CharacterMainControl.Main.PopText(text);
 
                 Debug.Log(
-                    $"[AutoEatAndDrink] 吃掉 {bestFood.DisplayName}, 能量{hpGain:+0;-0;0}, 水分{waterGain:+0;-0;0}"
+                    $"[AutoEatAndDrink] 吃掉 {bestFood.DisplayName}, 能量{energyGain:+0;-0;0}, 水分{waterGain:+0;-0;0}"
                 );
 
 
@@ -206,7 +206,7 @@ namespace AutoEatAndDrink
                 ItemStatsSystem.Item bestDrink = null;
                 float bestScore = float.NegativeInfinity;
 
-                float hpGain = 0f;
+                float energyGain = 0f;
                 float waterGain = 0f;
 
                 // Energy and its threshold are read once before the loop, so all drinks are scored
@@ -226,15 +226,14 @@ namespace AutoEatAndDrink
                         continue;
                     }
 
-                    // Here the first output is energy; the name does not mean health.
-                    GetFoodDrinkValues(item, out float hp, out float drink);
+                    GetFoodDrinkValues(item, out float energy, out float drink);
 
                     // 水都没有的，跳过
                     if (drink <= 0f)
                         continue;
 
                     // 判断是否带来变化（水变化或能量变化）
-                    if (Mathf.Approximately(hp, 0f) && Mathf.Approximately(drink, 0f)) continue;
+                    if (Mathf.Approximately(energy, 0f) && Mathf.Approximately(drink, 0f)) continue;
 
                     // ===============================
                     // 🔥 核心差异：能量流失惩罚
@@ -246,8 +245,8 @@ namespace AutoEatAndDrink
                         : 0.8f;
 
                     float energyPenalty =
-                        hp < 0f
-                        ? -hp * energyFactor
+                        energy < 0f
+                        ? -energy * energyFactor
                         : 0f;
 
                     float score =
@@ -262,7 +261,7 @@ namespace AutoEatAndDrink
 
                         bestDrink = item;
 
-                        hpGain = hp;
+                        energyGain = energy;
                         waterGain = drink;
                     }
 
@@ -278,7 +277,7 @@ namespace AutoEatAndDrink
                     player.MaxWater);
 
                 player.CurrentEnergy = Mathf.Clamp(
-                    player.CurrentEnergy + hpGain,
+                    player.CurrentEnergy + energyGain,
                     0f,
                     player.MaxEnergy);
 
@@ -305,7 +304,7 @@ namespace AutoEatAndDrink
                 CharacterMainControl.Main.PopText(text);
 
                 Debug.Log(
-                    $"[AutoEatAndDrink] 喝掉 {bestDrink.DisplayName}, 水分{waterGain:+0;-0;0}, 能量{hpGain:+0;-0;0}"
+                    $"[AutoEatAndDrink] 喝掉 {bestDrink.DisplayName}, 水分{waterGain:+0;-0;0}, 能量{energyGain:+0;-0;0}"
                 );
 
 
