@@ -11,11 +11,11 @@ namespace NoDurabilityLoss
     {
         public static Assembly Load0Harmony()
         {
-            Assembly assembly0 = System.Reflection.Assembly.GetExecutingAssembly();
-            string I0Harmony = typeof(HarmonyLoad).Namespace;
+            Assembly executingAssembly = System.Reflection.Assembly.GetExecutingAssembly();
+            string nameSpace = typeof(HarmonyLoad).Namespace;
             // Resource name is the namespace plus ".0Harmony.dll"; if absent, nothing is copied
             // and loading the empty array throws.
-            using (Stream stream = assembly0.GetManifestResourceStream(I0Harmony + ".0Harmony.dll"))
+            using (Stream stream = executingAssembly.GetManifestResourceStream(nameSpace + ".0Harmony.dll"))
             {
                 using (MemoryStream memory = new System.IO.MemoryStream())
                 {
