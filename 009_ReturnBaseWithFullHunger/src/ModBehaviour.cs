@@ -18,14 +18,14 @@ namespace ReturnBaseWithFullHunger
 
                     CharacterMainControl main = CharacterMainControl.Main;
 
-                    float maxWater = main.CurrentWater;
-                    float maxEnergy = main.CurrentEnergy;
+                    float currentWater = main.CurrentWater;
+                    float currentEnergy = main.CurrentEnergy;
 
                     if (!LevelManager.Instance.IsRaidMap)
                     {
                         // Refill only when either stat is below its maximum, so the log line
                         // appears once per refill rather than every frame.
-                        if(maxWater < main.MaxWater || maxEnergy < main.MaxEnergy)
+                        if(currentWater < main.MaxWater || currentEnergy < main.MaxEnergy)
                         {
                             Debug.Log("max water and energy");
 
