@@ -13,7 +13,7 @@ namespace InstantBuildingUpgrade
         static bool Prefix(ref TimeSpan __result)
         {
             // 设为1秒
-            __result = TimeSpan.FromTicks(10_000_000); // 1秒
+            __result = TimeSpan.FromTicks(TimeSpan.TicksPerSecond); // 1秒
 
             return false; // 跳过原方法
         }
