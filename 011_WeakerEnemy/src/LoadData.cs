@@ -10,11 +10,11 @@ public class LoadData
         var dir = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
         if (dir != null)
         {
-            var dirTxt = Path.Combine(dir, "Data.txt");
+            var path = Path.Combine(dir, "Data.txt");
 
-            if (File.Exists(dirTxt))
+            if (File.Exists(path))
             {
-                using (var reader = new StreamReader(dirTxt))
+                using (var reader = new StreamReader(path))
                 {
                     while (!reader.EndOfStream)
                     {
@@ -37,7 +37,7 @@ public class LoadData
             else
             {
                 // Closing at once releases the file handle so the empty file is not left locked.
-                File.Create(dirTxt).Close();
+                File.Create(path).Close();
             }
         }
 
