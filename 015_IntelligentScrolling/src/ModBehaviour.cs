@@ -14,19 +14,19 @@ namespace IntelligentScrolling
         public static Assembly Load0Harmony()
         {
             Assembly assembly = Assembly.GetExecutingAssembly();
-            string assemblyName = typeof(HarmonyLoad).Namespace;
+            string nameSpace = typeof(HarmonyLoad).Namespace;
 
             // The resource name is the namespace plus ".0Harmony.dll", so renaming the namespace
             // breaks the lookup unless the embedded resource is renamed to match.
-            using (Stream str = assembly.GetManifestResourceStream($"{assemblyName}.0Harmony.dll"))
+            using (Stream resourceStream = assembly.GetManifestResourceStream($"{nameSpace}.0Harmony.dll"))
             {
-                using (MemoryStream stream = new MemoryStream())
+                using (MemoryStream memoryStream = new MemoryStream())
                 {
                     // If the resource is missing, the stream is null and an empty array reaches
                     // Assembly.Load, which cannot load it.
-                    str?.CopyTo(stream);
+                    resourceStream?.CopyTo(memoryStream);
 
-                    return Assembly.Load(stream.ToArray());
+                    return Assembly.Load(memoryStream.ToArray());
                 }
             }
         }
@@ -43,7 +43,7 @@ namespace IntelligentScrolling
         {
             Harmony harmony = new Harmony("IntelligentScrolling");
             // This applies every [HarmonyPatch] class in this assembly, including the nested
-            // Test1.
+            // BulletTypeHUD_OnSwitchInput_Patch.
             harmony.PatchAll();
         }
         void Awake()
@@ -52,7 +52,7 @@ namespace IntelligentScrolling
         }
         //弹药类型HUD的OnSwitchInput方法
         [HarmonyPatch(typeof(BulletTypeHUD), "OnSwitchInput")]
-        public class Test1
+        public class BulletTypeHUD_OnSwitchInput_Patch
         {
             //在其DLL中，listOpen字段是private的，因此通过Harmony的反射机制获取该字段来调用后面的逻辑
             // 预先获取listOpen字段的访问权限
