@@ -6,7 +6,7 @@ namespace LiteNetLibLoader
 {
     public class ModBehaviour : Duckov.Modding.ModBehaviour
     {
-        public bool sper = false;
+        public bool cameraModeOn = false;
         void Awake()
         {
            Debug.Log("LiteNetLibLoader Loaded!!!");
@@ -37,16 +37,16 @@ namespace LiteNetLibLoader
                     Debug.LogError("null CameraMode GameObject！");
                     return;
                 }
-                go.transform.Find("CameraModeControl").gameObject.SetActive(!sper);
+                go.transform.Find("CameraModeControl").gameObject.SetActive(!cameraModeOn);
 
-                if(!sper)
+                if(!cameraModeOn)
                 {
                     Shader.SetGlobalFloat("CameraModeOn",1f);
                 }else
                 {
                     Shader.SetGlobalFloat("CameraModeOn",0f);
                 }
-                sper=!sper;
+                cameraModeOn=!cameraModeOn;
             }
         }
 
