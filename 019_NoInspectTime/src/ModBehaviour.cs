@@ -7,7 +7,7 @@ namespace NoInspectTime
     public class ModBehaviour : Duckov.Modding.ModBehaviour
     {
         private InteractableBase lootBoxRef;
-        private FieldInfo needInspectField;
+        private FieldInfo inspectTimerField;
 
         // 启动搜刮时获取引用
         public void OnLootStart(InteractableLootbox lootBox)
@@ -26,11 +26,11 @@ namespace NoInspectTime
         {
             // GetField returns null if no such private field exists, so the write is skipped
             // rather than throwing.
-            if (lootBoxRef != null && needInspectField != null)
+            if (lootBoxRef != null && inspectTimerField != null)
             {
                 // Runs every frame while a box is open; the boxed value must be a float, matching
                 // the field's type.
-                needInspectField.SetValue(lootBoxRef, 9999f);
+                inspectTimerField.SetValue(lootBoxRef, 9999f);
             }
         }
 
@@ -40,7 +40,7 @@ namespace NoInspectTime
             InteractableLootbox.OnStopLoot += OnLootStop;
 
             // 'inspectTimer' field is private
-            needInspectField = typeof(InteractableLootbox).GetField("inspectTimer", BindingFlags.Instance | BindingFlags.NonPublic);
+            inspectTimerField = typeof(InteractableLootbox).GetField("inspectTimer", BindingFlags.Instance | BindingFlags.NonPublic);
         }
 
         public void OnDestroy()
