@@ -1210,7 +1210,7 @@ namespace AutoLootMod
             GUILayout.Space(5);
             // Removals are collected first and applied after the loop, because removing from the
             // list while enumerating it would throw.
-            List<string> caliballsToRemove = new List<string>();
+            List<string> calibersToRemove = new List<string>();
             if (config.AmmoCaliberBlacklist != null && config.AmmoCaliberBlacklist.Count > 0)
             {
                 GUILayout.Label(loc.Get("CurrentBlacklistLabel"));
@@ -1220,11 +1220,11 @@ namespace AutoLootMod
                     GUILayout.Label("  • " + caliber, GUILayout.Width(200));
                     if (GUILayout.Button(loc.Get("BtnRemove"), GUILayout.Width(60)))
                     {
-                        caliballsToRemove.Add(caliber);
+                        calibersToRemove.Add(caliber);
                     }
                     GUILayout.EndHorizontal();
                 }
-                foreach (var caliber in caliballsToRemove)
+                foreach (var caliber in calibersToRemove)
                 {
                     config.AmmoCaliberBlacklist.Remove(caliber);
                     statusMessage = "已删除口径黑名单: " + caliber;
