@@ -93,7 +93,7 @@ namespace GameControllerSupport.Patches
         /// stacked views within 0.2 s.
         /// </summary>
         private const float CLOSE_COOLDOWN = 0.2f;  // 200ms cooldown to avoid rapid closing
-        private float lastClosetime = 0f;
+        private float lastCloseTime = 0f;
         
         /// <summary>
         /// The cooldown is checked first because it is the cheapest test and runs every frame.
@@ -101,7 +101,7 @@ namespace GameControllerSupport.Patches
         void Update()
         {
             // Skip if cooldown active
-            if (Time.unscaledTime - lastClosetime < CLOSE_COOLDOWN)
+            if (Time.unscaledTime - lastCloseTime < CLOSE_COOLDOWN)
                 return;
             
             // Only handle in UI mode
@@ -125,7 +125,7 @@ namespace GameControllerSupport.Patches
                         // Only the topmost View closes per press, and the PauseMenu branch below
                         // is reached only when no View is active.
                         viewToClose.Close();
-                        lastClosetime = Time.unscaledTime;
+                        lastCloseTime = Time.unscaledTime;
                     }
                     // Or close PauseMenu if it's shown
                     else if (PauseMenu.Instance != null && PauseMenu.Instance.Shown)
@@ -134,7 +134,7 @@ namespace GameControllerSupport.Patches
                         // The cooldown is stamped only when something actually closed; with
                         // nothing to close, the next press is handled at once.
                         PauseMenu.Hide();
-                        lastClosetime = Time.unscaledTime;
+                        lastCloseTime = Time.unscaledTime;
                     }
                 }
                 catch (Exception ex)
