@@ -13,7 +13,7 @@ namespace GameControllerSupport.Patches
         {
             // The helper shares the menu's lifetime, so its OnDestroy runs when the menu is torn
             // down.
-            var helper = __instance.gameObject.AddComponent<MainMenuGamepadHelper>();
+            __instance.gameObject.AddComponent<MainMenuGamepadHelper>();
             Debug.Log("[Patch_MainMenu] MainMenu loaded, adding gamepad mouse emulator");
         }
     }
