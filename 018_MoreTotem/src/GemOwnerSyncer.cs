@@ -4,7 +4,6 @@ using System.Linq;
 using ItemStatsSystem;
 using ItemStatsSystem.Items;
 using UnityEngine;
-using Object = UnityEngine.Object;
 
 namespace MoreTotem;
 
@@ -20,9 +19,9 @@ internal sealed class GemOwnerSyncer : MonoBehaviour
 		{
 			return;
 		}
-		GameObject gameObject = ((Component)col).gameObject;
+		GameObject gameObject = col.gameObject;
 		GemOwnerSyncer gemOwnerSyncer = gameObject.GetComponent<GemOwnerSyncer>();
-		if ((Object)(object)gemOwnerSyncer == (Object)null)
+		if (gemOwnerSyncer == null)
 		{
 			gemOwnerSyncer = gameObject.AddComponent<GemOwnerSyncer>();
 		}
@@ -33,7 +32,7 @@ internal sealed class GemOwnerSyncer : MonoBehaviour
 	{
 		// Rebinding the same collection only resyncs; a different collection is wired fresh, but
 		// handlers on the previous one are not removed here.
-		if ((Object)(object)_col == (Object)(object)col && _wired)
+		if (_col == col && _wired)
 		{
 			TrySync();
 			return;
@@ -45,7 +44,7 @@ internal sealed class GemOwnerSyncer : MonoBehaviour
 
 	private void Wire()
 	{
-		if ((Object)(object)_col == (Object)null || _col.list == null)
+		if (_col == null || _col.list == null)
 		{
 			return;
 		}
@@ -78,7 +77,7 @@ internal sealed class GemOwnerSyncer : MonoBehaviour
 
 	private void OnDestroy()
 	{
-		if (!((Object)(object)_col == (Object)null) && _col.list != null)
+		if (_col != null && _col.list != null)
 		{
 			List<Slot> list = _col.list;
 			foreach (Slot item in list)
@@ -104,14 +103,14 @@ internal sealed class GemOwnerSyncer : MonoBehaviour
 	{
 		try
 		{
-			if ((Object)(object)_col == (Object)null || _col.list == null)
+			if (_col == null || _col.list == null)
 			{
 				return;
 			}
 			int num = 0;
 			try
 			{
-				num = _col.list.Count(new Func<Slot, bool>(ModBehaviour.IsGemSlotProxy));
+				num = _col.list.Count(ModBehaviour.IsGemSlotProxy);
 			}
 			catch
 			{
@@ -137,7 +136,7 @@ internal sealed class GemOwnerSyncer : MonoBehaviour
 			{
 			}
 			// Counts that failed are logged as zero.
-			Debug.Log((object)$"[MoreTotem] OwnerSyncer synced owner gem={num} totem={num2} on {ModBehaviour.GetTransformPathProxy(((Component)_col).transform)}");
+			Debug.Log($"[MoreTotem] OwnerSyncer synced owner gem={num} totem={num2} on {ModBehaviour.GetTransformPathProxy(_col.transform)}");
 		}
 		catch
 		{
