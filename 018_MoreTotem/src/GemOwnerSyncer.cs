@@ -50,10 +50,9 @@ internal sealed class GemOwnerSyncer : MonoBehaviour
 		}
 		try
 		{
-			List<Slot> list = _col.list;
-			foreach (Slot item in list)
+			foreach (Slot slot in _col.list)
 			{
-				if (item == null)
+				if (slot == null)
 				{
 					continue;
 				}
@@ -61,12 +60,12 @@ internal sealed class GemOwnerSyncer : MonoBehaviour
 				{
 					// Removing first keeps a handler from stacking when Wire runs again on the
 					// same slots, so one change triggers one sync.
-					item.onSlotContentChanged -= OnSlotChanged;
+					slot.onSlotContentChanged -= OnSlotChanged;
 				}
 				catch
 				{
 				}
-				item.onSlotContentChanged += OnSlotChanged;
+				slot.onSlotContentChanged += OnSlotChanged;
 			}
 			_wired = true;
 		}
@@ -79,12 +78,11 @@ internal sealed class GemOwnerSyncer : MonoBehaviour
 	{
 		if (_col != null && _col.list != null)
 		{
-			List<Slot> list = _col.list;
-			foreach (Slot item in list)
+			foreach (Slot slot in _col.list)
 			{
 				try
 				{
-					item.onSlotContentChanged -= OnSlotChanged;
+					slot.onSlotContentChanged -= OnSlotChanged;
 				}
 				catch
 				{
@@ -107,36 +105,36 @@ internal sealed class GemOwnerSyncer : MonoBehaviour
 			{
 				return;
 			}
-			int num = 0;
+			int gemCount = 0;
 			try
 			{
-				num = _col.list.Count(ModBehaviour.IsGemSlotProxy);
+				gemCount = _col.list.Count(ModBehaviour.IsGemSlotProxy);
 			}
 			catch
 			{
 			}
-			int num2 = 0;
+			int totemCount = 0;
 			try
 			{
 				// A slot counts as totem if "totem" appears anywhere in its key or display name,
 				// ignoring case.
-				num2 = _col.list.Count((Slot s) => s != null && ((s.Key?.IndexOf("totem", StringComparison.OrdinalIgnoreCase) >= 0) || (s.DisplayName?.IndexOf("totem", StringComparison.OrdinalIgnoreCase) >= 0)));
+				totemCount = _col.list.Count((Slot s) => s != null && ((s.Key?.IndexOf("totem", StringComparison.OrdinalIgnoreCase) >= 0) || (s.DisplayName?.IndexOf("totem", StringComparison.OrdinalIgnoreCase) >= 0)));
 			}
 			catch
 			{
 			}
-			ModBehaviour.TrySetOwnerGemCountOnOwner(_col, num);
+			ModBehaviour.TrySetOwnerGemCountOnOwner(_col, gemCount);
 			try
 			{
 				// Looked up by name at run time, so if no static non-public method with that name
 				// exists the totem count is silently not passed on, while the gem count still is.
-				typeof(ModBehaviour).GetMethod("TrySetWeaponTotemCountOnOwner", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic)?.Invoke(null, new object[] { _col, num2 });
+				typeof(ModBehaviour).GetMethod("TrySetWeaponTotemCountOnOwner", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic)?.Invoke(null, new object[] { _col, totemCount });
 			}
 			catch
 			{
 			}
 			// Counts that failed are logged as zero.
-			Debug.Log($"[MoreTotem] OwnerSyncer synced owner gem={num} totem={num2} on {ModBehaviour.GetTransformPathProxy(_col.transform)}");
+			Debug.Log($"[MoreTotem] OwnerSyncer synced owner gem={gemCount} totem={totemCount} on {ModBehaviour.GetTransformPathProxy(_col.transform)}");
 		}
 		catch
 		{
