@@ -23,12 +23,12 @@ namespace MoreTotem.Services
             gems = -1;
             try
             {
-                var logKey = PrefKeyGemPrefix + Sanitize(itemTypeKey);
-                if (PlayerPrefs.HasKey(logKey))
+                var key = PrefKeyGemPrefix + Sanitize(itemTypeKey);
+                if (PlayerPrefs.HasKey(key))
                 {
                     // The loaded value is clamped to at least 0, so once the key exists this
                     // always returns true; a stored negative loads as 0.
-                    gems = Mathf.Max(0, PlayerPrefs.GetInt(logKey, -1));
+                    gems = Mathf.Max(0, PlayerPrefs.GetInt(key, -1));
                     return gems >= 0;
                 }
             }
@@ -40,8 +40,8 @@ namespace MoreTotem.Services
         {
             try
             {
-                var logKey = PrefKeyGemPrefix + Sanitize(itemTypeKey);
-                PlayerPrefs.SetInt(logKey, gems);
+                var key = PrefKeyGemPrefix + Sanitize(itemTypeKey);
+                PlayerPrefs.SetInt(key, gems);
                 PlayerPrefs.Save();
             }
             catch { }
@@ -86,7 +86,7 @@ namespace MoreTotem.Services
         {
             try
             {
-                var t = ((object)item)?.GetType();
+                var t = item?.GetType();
                 if (t == null) return string.Empty;
 
                 var candidates = new[] { "ID", "Id", "UniqueId", "UniqueID", "Guid", "GUID", "Hash", "TypeID", "TypeId" };
@@ -112,7 +112,7 @@ namespace MoreTotem.Services
             }
             catch
             {
-                var t = ((object)item)?.GetType();
+                var t = item?.GetType();
                 return t?.FullName ?? string.Empty;
             }
         }
