@@ -256,9 +256,8 @@ namespace MoreTotem.Services
         /// matching key with no digits counts as 0. Example: "gem", "gem1", "gem3" give "gem4"; no
         /// matches give "gem" alone.
         /// </summary>
-        private static string NextIncrementalKey(IEnumerable<string> existingKeys, string templatePrefix)
+        private static string NextIncrementalKey(IEnumerable<string> existingKeys, string prefix)
         {
-            var prefix = templatePrefix;
             var maxSuffix = -1;
             foreach (var k in existingKeys)
             {
