@@ -12,8 +12,7 @@ namespace MoreTotem.Diagnostics
             try
             {
                 var asms = AppDomain.CurrentDomain.GetAssemblies();
-                string[] typeHints = TypeHints;
-                foreach (var hint in typeHints)
+                foreach (var hint in TypeHints)
                 {
                     // GetTypes is not guarded per assembly, so one assembly that fails to load
                     // types ends the whole dump via the outer catch, logging one warning.
