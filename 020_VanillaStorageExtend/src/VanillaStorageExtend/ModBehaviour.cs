@@ -444,11 +444,10 @@ namespace VanillaStorageExtend
                     if (stream == null)
                     {
                         Debug.LogError($"[VanillaStorageExtend] 嵌入资源未找到: {resourceName}");
-                        assembly = Assembly.GetExecutingAssembly();
                         var resourceNames = assembly.GetManifestResourceNames();
-                        foreach (var ResourceName in resourceNames)
+                        foreach (var manifestName in resourceNames)
                         {
-                            Debug.Log(ResourceName);
+                            Debug.Log(manifestName);
                         }
                         return null;
                     }
