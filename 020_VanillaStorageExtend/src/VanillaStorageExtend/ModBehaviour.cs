@@ -432,7 +432,7 @@ namespace VanillaStorageExtend
         /// Loads a PNG or JPG embedded in this assembly into a Sprite. It returns null on any
         /// failure, and SetItemIcon then falls back to the prefab's icon.
         /// </summary>
-        Sprite LoadEmbeddedSprite(string resourceName, int NEW_ITEM_ID)
+        Sprite LoadEmbeddedSprite(string resourceName, int itemId)
         {
             try
             {
@@ -479,7 +479,7 @@ namespace VanillaStorageExtend
                     );
 
                     // 创建持有 Object，防止资源被销毁
-                    var iconHolder = new GameObject($"IconHolder_{NEW_ITEM_ID}");
+                    var iconHolder = new GameObject($"IconHolder_{itemId}");
                     // Keeps the holder alive across scene loads, so the texture and sprite stay
                     // referenced for as long as the item uses them.
                     UnityEngine.Object.DontDestroyOnLoad(iconHolder);
