@@ -4,7 +4,6 @@ using System.Linq;
 using ItemStatsSystem;
 using ItemStatsSystem.Items;
 using UnityEngine;
-using Object = UnityEngine.Object;
 
 namespace MoreTotem;
 
@@ -20,9 +19,9 @@ internal sealed class GemOwnerSyncer : MonoBehaviour
 		{
 			return;
 		}
-		GameObject gameObject = ((Component)col).gameObject;
+		GameObject gameObject = col.gameObject;
 		GemOwnerSyncer gemOwnerSyncer = gameObject.GetComponent<GemOwnerSyncer>();
-		if ((Object)(object)gemOwnerSyncer == (Object)null)
+		if (gemOwnerSyncer == null)
 		{
 			gemOwnerSyncer = gameObject.AddComponent<GemOwnerSyncer>();
 		}
@@ -33,7 +32,7 @@ internal sealed class GemOwnerSyncer : MonoBehaviour
 	{
 		// Rebinding the same collection only resyncs; a different collection is wired fresh, but
 		// handlers on the previous one are not removed here.
-		if ((Object)(object)_col == (Object)(object)col && _wired)
+		if (_col == col && _wired)
 		{
 			TrySync();
 			return;
@@ -45,16 +44,15 @@ internal sealed class GemOwnerSyncer : MonoBehaviour
 
 	private void Wire()
 	{
-		if ((Object)(object)_col == (Object)null || _col.list == null)
+		if (_col == null || _col.list == null)
 		{
 			return;
 		}
 		try
 		{
-			List<Slot> list = _col.list;
-			foreach (Slot item in list)
+			foreach (Slot slot in _col.list)
 			{
-				if (item == null)
+				if (slot == null)
 				{
 					continue;
 				}
@@ -62,12 +60,12 @@ internal sealed class GemOwnerSyncer : MonoBehaviour
 				{
 					// Removing first keeps a handler from stacking when Wire runs again on the
 					// same slots, so one change triggers one sync.
-					item.onSlotContentChanged -= OnSlotChanged;
+					slot.onSlotContentChanged -= OnSlotChanged;
 				}
 				catch
 				{
 				}
-				item.onSlotContentChanged += OnSlotChanged;
+				slot.onSlotContentChanged += OnSlotChanged;
 			}
 			_wired = true;
 		}
@@ -78,14 +76,13 @@ internal sealed class GemOwnerSyncer : MonoBehaviour
 
 	private void OnDestroy()
 	{
-		if (!((Object)(object)_col == (Object)null) && _col.list != null)
+		if (_col != null && _col.list != null)
 		{
-			List<Slot> list = _col.list;
-			foreach (Slot item in list)
+			foreach (Slot slot in _col.list)
 			{
 				try
 				{
-					item.onSlotContentChanged -= OnSlotChanged;
+					slot.onSlotContentChanged -= OnSlotChanged;
 				}
 				catch
 				{
@@ -104,40 +101,40 @@ internal sealed class GemOwnerSyncer : MonoBehaviour
 	{
 		try
 		{
-			if ((Object)(object)_col == (Object)null || _col.list == null)
+			if (_col == null || _col.list == null)
 			{
 				return;
 			}
-			int num = 0;
+			int gemCount = 0;
 			try
 			{
-				num = _col.list.Count(new Func<Slot, bool>(ModBehaviour.IsGemSlotProxy));
+				gemCount = _col.list.Count(ModBehaviour.IsGemSlotProxy);
 			}
 			catch
 			{
 			}
-			int num2 = 0;
+			int totemCount = 0;
 			try
 			{
 				// A slot counts as totem if "totem" appears anywhere in its key or display name,
 				// ignoring case.
-				num2 = _col.list.Count((Slot s) => s != null && ((s.Key?.IndexOf("totem", StringComparison.OrdinalIgnoreCase) >= 0) || (s.DisplayName?.IndexOf("totem", StringComparison.OrdinalIgnoreCase) >= 0)));
+				totemCount = _col.list.Count((Slot s) => s != null && ((s.Key?.IndexOf("totem", StringComparison.OrdinalIgnoreCase) >= 0) || (s.DisplayName?.IndexOf("totem", StringComparison.OrdinalIgnoreCase) >= 0)));
 			}
 			catch
 			{
 			}
-			ModBehaviour.TrySetOwnerGemCountOnOwner(_col, num);
+			ModBehaviour.TrySetOwnerGemCountOnOwner(_col, gemCount);
 			try
 			{
 				// Looked up by name at run time, so if no static non-public method with that name
 				// exists the totem count is silently not passed on, while the gem count still is.
-				typeof(ModBehaviour).GetMethod("TrySetWeaponTotemCountOnOwner", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic)?.Invoke(null, new object[] { _col, num2 });
+				typeof(ModBehaviour).GetMethod("TrySetWeaponTotemCountOnOwner", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic)?.Invoke(null, new object[] { _col, totemCount });
 			}
 			catch
 			{
 			}
 			// Counts that failed are logged as zero.
-			Debug.Log((object)$"[MoreTotem] OwnerSyncer synced owner gem={num} totem={num2} on {ModBehaviour.GetTransformPathProxy(((Component)_col).transform)}");
+			Debug.Log($"[MoreTotem] OwnerSyncer synced owner gem={gemCount} totem={totemCount} on {ModBehaviour.GetTransformPathProxy(_col.transform)}");
 		}
 		catch
 		{
